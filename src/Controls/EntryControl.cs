@@ -1,0 +1,35 @@
+using Xamarin.Forms;
+
+namespace dentatsukun.Controls
+{
+    public class EntryControl
+    {
+    }
+
+    public class MainEntry : Entry
+    {
+        public MainEntry()
+        {
+            HeightRequest = 50;
+            TextColor = Color.Black;
+            BackgroundColor = Color.White;
+            HeightRequest = 50;
+        }
+    }
+
+    public class PasswordEntry : Entry
+    {
+        public PasswordEntry()
+        {
+            HeightRequest = 50;
+            // The numeric keyboard only picks the on-screen keys. It does not restrict what ends
+            // up in Text.
+            Keyboard = Keyboard.Numeric;
+            TextColor = Color.Black;
+            BackgroundColor = Color.White;
+            IsPassword = true;
+            Margin = 0;
+        }
+    }
+
+}
