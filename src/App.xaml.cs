@@ -7,7 +7,7 @@ using System.Linq;
 using dentatsukun.Interfaces;
 using dentatsukun.Views;
 using Xamarin.Essentials;
-using Models;
+using dentatsukun.Models;
 using dentatsukun.Resources;
 
 namespace dentatsukun

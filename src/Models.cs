@@ -11,10 +11,8 @@ using Xamarin.Essentials;
 using Xamarin.Plugin.Calendar.Models;
 using Newtonsoft.Json;
 
-namespace dentatsukun
+namespace dentatsukun.Models
 {
-    public class Models
-    {
         // 登録キーのAPIのやり取りモデル
         public class AcccessRegserver_address
         {
@@ -796,7 +794,7 @@ namespace dentatsukun
             }
 
         }
-        private class ScheduleModel
+        class ScheduleModel
         {
             public string Title { get; set; }
             public string Body { get; set; }
@@ -1692,5 +1690,4 @@ namespace dentatsukun
                 }
             }
         }
-    }
 }

@@ -44,4 +44,44 @@ namespace dentatsukun.Controls
             Margin = new Thickness(0, 5, 0, 0);
         }
     }
+
+    public class PaginateMainListView : MainListView
+    {
+        public PaginateMainListView()
+        {
+            IsPullToRefreshEnabled = false;
+        }
+    }
+
+    public class PaginateMidiumListView : ListView
+    {
+        public PaginateMidiumListView()
+        {
+            IsPullToRefreshEnabled = false;
+            BackgroundColor = Color.Transparent;
+            RowHeight = ThemeConfig.MidiumListViewRowHeight;
+            Margin = new Thickness(0, 5, 0, 0);
+        }
+    }
+
+    public class PaginateLargeListView : ListView
+    {
+        public PaginateLargeListView()
+        {
+            IsPullToRefreshEnabled = false;
+            BackgroundColor = Color.Transparent;
+            RowHeight = ThemeConfig.ExLargeListViewRowHeight;
+            Margin = new Thickness(0, 5, 0, 0);
+        }
+    }
+
+    public class LargeListView : ListView
+    {
+        public LargeListView()
+        {
+            BackgroundColor = Color.Transparent;
+            RowHeight = ThemeConfig.LargeListViewRowHeight;
+            HasUnevenRows = true;
+        }
+    }
 }

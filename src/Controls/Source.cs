@@ -36,8 +36,7 @@ namespace dentatsukun.Controls
             }
             catch (FileNotFoundException)
             {
-                // Just swallows exception and resets the source.
-                imageView.Source = null;
+                // Just swallows exception.
             }
         }
     }

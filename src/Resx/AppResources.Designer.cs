@@ -1259,6 +1259,12 @@ namespace dentatsukun.Resx {
                 return ResourceManager.GetString("Item_no_Entered", resourceCulture);
             }
         }
+		
+		public static string Bus_operation_information {
+            get {
+                return ResourceManager.GetString("Bus_operation_information", resourceCulture);
+            }
+        }
 
     }
 }

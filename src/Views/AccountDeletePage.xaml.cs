@@ -1,7 +1,6 @@
 using System;
 using CarouselView.FormsPlugin.Abstractions;
 using dentatsukun.Controls;
-using dentatsukun.Controls.Layout;
 using dentatsukun.Datas;
 using dentatsukun.Models;
 using dentatsukun.Resx;

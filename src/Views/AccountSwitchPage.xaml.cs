@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Models;
+using dentatsukun.Models;
 using System.Globalization;
 using System.Collections.ObjectModel;
 
@@ -56,7 +56,7 @@ namespace dentatsukun.Views
             {
                 if (config.currentAccount.uid != null)
                 {
-                    string log = new LogMessage().displayError(e, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:AccountSwitch.AccountTapped()]");
+                    var log = new LogMessage().displayError(e, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:AccountSwitch.AccountTapped()]");
                     if (log == null)
                     {
                         if (!isDisplayedOfflineAlert)
@@ -97,7 +97,7 @@ namespace dentatsukun.Views
             {
                 if (config.currentAccount.uid != null)
                 {
-                    string log_mes = new LogMessage().displayError(e, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:AccountSwitchPage.setCurrentAccount()]");
+                    var log_mes = new LogMessage().displayError(e, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:AccountSwitchPage.setCurrentAccount()]");
                     if (log_mes == null)
                     {
                         if (!isDisplayedOfflineAlert)
@@ -135,7 +135,7 @@ namespace dentatsukun.Views
             }
             catch (Exception e)
             {
-                string log_mes = new LogMessage().displayError(e, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:AccountSwitch.saveDefaultImage()]");
+                var log_mes = new LogMessage().displayError(e, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:AccountSwitch.saveDefaultImage()]");
                 if (log_mes == null)
                     await Application.Current.MainPage.DisplayAlert(AppResources.Internet_Offline, AppResources.Check_signal_status, "OK");
             }
@@ -156,7 +156,7 @@ namespace dentatsukun.Views
             }
             catch (Exception e)
             {
-                string log_mes = new LogMessage().displayError(e, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:AccountSwitch.getHomeImage()]");
+                var log_mes = new LogMessage().displayError(e, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:AccountSwitch.getHomeImage()]");
                 if (log_mes == null)
                     DisplayAlert(AppResources.Internet_Offline, AppResources.Check_signal_status, "OK");
             }
@@ -207,7 +207,7 @@ namespace dentatsukun.Views
                             }
                             catch (Exception e)
                             {
-                                string log_mes = new LogMessage().displayError(e, "https://test.sample-server.example", "u0000000", "[ERR:AccountSwitchPage.setAccountList().getHome()]");
+                                var log_mes = new LogMessage().displayError(e, "https://test.sample-server.example", "u0000000", "[ERR:AccountSwitchPage.setAccountList().getHome()]");
                                 if (log_mes == null)
                                 {
                                     if (!isDisplayedOfflineAlert)
@@ -229,7 +229,7 @@ namespace dentatsukun.Views
             {
                 if (config.currentAccount.uid != null)
                 {
-                    string log_mes = new LogMessage().displayError(e, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:AccountSwitchPage.setAccountList()]");
+                    var log_mes = new LogMessage().displayError(e, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:AccountSwitchPage.setAccountList()]");
                     if (log_mes == null)
                     {
                         if (!isDisplayedOfflineAlert)
@@ -276,7 +276,7 @@ namespace dentatsukun.Views
             }
             catch (Exception e)
             {
-                string log_mes = new LogMessage().displayLoginError(e, "[ERR:AccountSwitch.refreshPassword()]");
+                var log_mes = new LogMessage().displayLoginError(e, "[ERR:AccountSwitch.refreshPassword()]");
                 if (log_mes == null)
                     DisplayAlert(AppResources.Internet_Offline, AppResources.Check_signal_status, "OK");
             }
@@ -312,7 +312,7 @@ namespace dentatsukun.Views
             {
                 if (config.currentAccount.uid != null)
                 {
-                    string log_mes = new LogMessage().displayError(e, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:AccountSwitchPage.getHome()]");
+                    var log_mes = new LogMessage().displayError(e, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:AccountSwitchPage.getHome()]");
                     if (log_mes == null)
                     {
                         if (!isDisplayedOfflineAlert)
@@ -348,7 +348,7 @@ namespace dentatsukun.Views
             {
                 if (config.currentAccount.uid != null)
                 {
-                    string log_mes = new LogMessage().displayError(e, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:AccountSwitchPage.updateBadgeTotal()]");
+                    var log_mes = new LogMessage().displayError(e, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:AccountSwitchPage.updateBadgeTotal()]");
                     if (log_mes == null)
                     {
                         DisplayAlert(AppResources.Internet_Offline, AppResources.Check_signal_status, "OK");
@@ -386,7 +386,7 @@ namespace dentatsukun.Views
             {
                 if (config.currentAccount.uid != null)
                 {
-                    string log_mes = new LogMessage().displayError(e, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:AccountSwitchPage.DisplayLoading()]");
+                    var log_mes = new LogMessage().displayError(e, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:AccountSwitchPage.DisplayLoading()]");
                     if (log_mes == null)
                         DisplayAlert(AppResources.Internet_Offline, AppResources.Check_signal_status, "OK");
                 }
@@ -431,7 +431,7 @@ namespace dentatsukun.Views
             {
                 if (config.currentAccount.uid != null)
                 {
-                    string log_mes = new LogMessage().displayError(e, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:AccountSwitchPage.getAccountInfo()]");
+                    var log_mes = new LogMessage().displayError(e, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:AccountSwitchPage.getAccountInfo()]");
                     if (log_mes == null)
                     {
                         DisplayAlert(AppResources.Internet_Offline, AppResources.Check_signal_status, "OK");
@@ -518,7 +518,7 @@ namespace dentatsukun.Views
             {
                 if (config.currentAccount.uid != null)
                 {
-                    string log_mes = new LogMessage().displayError(e2, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:AccountSwitchPage.OnAccountListItemTapped()]");
+                    var log_mes = new LogMessage().displayError(e2, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:AccountSwitchPage.OnAccountListItemTapped()]");
                     if (log_mes == null)
                     {
                         if (!isDisplayedOfflineAlert)
@@ -549,7 +549,7 @@ namespace dentatsukun.Views
             }
             catch (Exception e2)
             {
-                string log_mes = new LogMessage().displayError(e2, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:AccountSwitchPage.CancelButton_Clicked()]");
+                var log_mes = new LogMessage().displayError(e2, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:AccountSwitchPage.CancelButton_Clicked()]");
                 if (log_mes == null)
                     DisplayAlert(AppResources.Internet_Offline, AppResources.Check_signal_status, "OK");
             }

@@ -9,7 +9,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System.Net.Http;
 using Xamarin.Essentials;
-using DentatsukunErrorHandle;
 
 namespace dentatsukun.Views
 {

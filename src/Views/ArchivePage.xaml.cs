@@ -4,7 +4,7 @@ using System.Collections.ObjectModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using dentatsukun.Datas;
-using Models;
+using dentatsukun.Models;
 using dentatsukun.TemplatePage;
 
 using System.Threading.Tasks;

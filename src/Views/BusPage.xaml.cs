@@ -1,6 +1,5 @@
 using dentatsukun.Controls;
 using dentatsukun.Datas;
-using Plugin.Calendar.Models;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
@@ -21,6 +20,8 @@ namespace dentatsukun.Views
 
         private Location location = new Location();
 
+        private StackLayout mapStack => (StackLayout)GetTemplateChild("mapStack");
+
         //-----------------------------------------------------------
         //画面初期処理
         //-----------------------------------------------------------
@@ -40,6 +41,7 @@ namespace dentatsukun.Views
             OnSettingIconTapped = new Command(OnSettingIcon_Tapped);  //設定
             OnFaqIconTapped = new Command(OnFaqIcon_Tapped);       //FAQ
             OnHeaderLogoTapped = new Command(OnHeaderLogo_Tapped);    //ホームアイコン
+            BindingContext = this;
         }
 
         //----------------------------------------------------------------

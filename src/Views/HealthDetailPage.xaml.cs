@@ -208,7 +208,7 @@ namespace dentatsukun.Views
             catch (Exception ex)
             {
                 LogMessage LogMessageClass = new LogMessage();
-                string retStr = LogMessageClass.displayError(ex, config.currentAccount.server_address,
+                var retStr = LogMessageClass.displayError(ex, config.currentAccount.server_address,
                                   config.currentAccount.uid, "[ERR:HealthDetailPage.getHealthDetailData()]");
                 if (retStr == null)
                 {
@@ -262,7 +262,7 @@ namespace dentatsukun.Views
             catch (Exception ex)
             {
                 LogMessage LogMessageClass = new LogMessage();
-                string retStr = LogMessageClass.displayError(ex, config.currentAccount.server_address,
+                var retStr = LogMessageClass.displayError(ex, config.currentAccount.server_address,
                                          config.currentAccount.uid, "[ERR:AttendanecePage.getSelectOptionsData()]");
                 if (retStr == null)
                 {
@@ -296,7 +296,7 @@ namespace dentatsukun.Views
             catch (Exception ex)
             {
                 LogMessage LogMessageClass = new LogMessage();
-                string retStr = LogMessageClass.displayError(ex, config.currentAccount.server_address,
+                var retStr = LogMessageClass.displayError(ex, config.currentAccount.server_address,
                                   config.currentAccount.uid, "[ERR:HealthDetailPage.getHealthDetailData()]");
                 if (retStr == null)
                 {
@@ -317,7 +317,7 @@ namespace dentatsukun.Views
             catch (Exception ex)
             {
                 LogMessage LogMessageClass = new LogMessage();
-                string retStr = LogMessageClass.displayError(ex, config.currentAccount.server_address,
+                var retStr = LogMessageClass.displayError(ex, config.currentAccount.server_address,
                                   config.currentAccount.uid, "[ERR:HealthDetailPage.initApi()]");
                 if (retStr == null)
                 {
@@ -417,7 +417,7 @@ namespace dentatsukun.Views
                 catch (Exception ex)
                 {
                     LogMessage LogMessageClass = new LogMessage();
-                    string retStr = LogMessageClass.displayError(ex, config.currentAccount.server_address,
+                    var retStr = LogMessageClass.displayError(ex, config.currentAccount.server_address,
                                       config.currentAccount.uid, "[ERR:HealthDetailPage.SaveButton_Clicked]");
                     if (retStr == null)
                     {
@@ -445,7 +445,7 @@ namespace dentatsukun.Views
             catch (Exception ex)
             {
                 LogMessage LogMessageClass = new LogMessage();
-                string retStr = LogMessageClass.displayError(ex, config.currentAccount.server_address,
+                var retStr = LogMessageClass.displayError(ex, config.currentAccount.server_address,
                                       config.currentAccount.uid, "[ERR:HealthDetailPage.cancelButton_Clicked()]");
                 if (retStr == null)
                 {
@@ -538,7 +538,7 @@ namespace dentatsukun.Views
             catch (Exception ex)
             {
                 LogMessage LogMessageClass = new LogMessage();
-                string retStr = LogMessageClass.displayError(ex, config.currentAccount.server_address,
+                var retStr = LogMessageClass.displayError(ex, config.currentAccount.server_address,
                                       config.currentAccount.uid, "[ERR:HealthDetailPage.CheckBox_CheckedChanged]");
                 if (retStr == null)
                 {

@@ -6,6 +6,9 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using Application = Xamarin.Forms.Application;
+using NavigationPage = Xamarin.Forms.NavigationPage;
+using Picker = Xamarin.Forms.Picker;
 using dentatsukun.Datas;
 using dentatsukun.Models;
 using Xamarin.CommunityToolkit.Extensions;
@@ -124,7 +127,7 @@ namespace dentatsukun.Views
             {
 
                 //ロゴ
-                logoImage.Source = ImageSource.FromResource("dentatsukun.img.logo.png", null);
+                logoImage.Source = ImageSource.FromResource("dentatsukun.img.logo.png");
 
                 //フッター
                 footerStack.Children.Clear();

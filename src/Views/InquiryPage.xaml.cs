@@ -1,5 +1,5 @@
 using dentatsukun.Datas;
-using Models;
+using dentatsukun.Models;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

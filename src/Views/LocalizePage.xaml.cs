@@ -16,7 +16,6 @@ using dentatsukun.Interfaces;
 using dentatsukun.Controls;
 using dentatsukun.TemplatePage;
 using dentatsukun.Models;
-using dentatsukun.Logs;
 
 namespace dentatsukun.Views
 {
@@ -275,7 +274,7 @@ namespace dentatsukun.Views
                 // registered with the new choice.
                 if (config.serverDic2[account.server_address].auth_token != null && api.existCsrfToken)
                 {
-                    Models.RegistDeviceResult r = api.registDeviceToken(config.device_id, config.serverDic2[account.server_address].auth_token, config.serverDic2[account.server_address].lang, null, null, null, null, config.allowedNotification.ToString());
+                    Models.DeviceTokenRoot r = api.registDeviceToken(config.device_id, config.serverDic2[account.server_address].auth_token, config.serverDic2[account.server_address].lang, null, null, null, null, config.allowedNotification.ToString());
                     return r.Type;
                 }
                 return null;

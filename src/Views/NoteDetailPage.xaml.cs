@@ -6,7 +6,7 @@ using System.Text.RegularExpressions;
 using dentatsukun.Controls;
 using dentatsukun.Datas;
 using dentatsukun.Resx;
-using Models;
+using dentatsukun.Models;
 using Newtonsoft.Json;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -470,7 +470,7 @@ namespace dentatsukun.Views
                 if (_notesData.link_url != null && _notesData.link_url != "")
                 {
                     //リンクタップカウント送信
-                    api.sendFollowLink("notes", _notesData.note_id);
+                    api.sendFollowLink("notes", _notesData.note_id, null);
                     await Launcher.OpenAsync(new Uri(_notesData.link_url));
                 }
             }

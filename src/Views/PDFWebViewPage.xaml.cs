@@ -1,5 +1,4 @@
 using dentatsukun.TemplatePage;
-using Plugin.Calendar.Models;
 using System;
 using System.Security;
 using Xamarin.Forms;

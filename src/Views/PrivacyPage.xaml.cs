@@ -2,7 +2,6 @@ using dentatsukun.Controls;
 using dentatsukun.Datas;
 using dentatsukun.Functions;
 using dentatsukun.TemplatePage;
-using Plugin.Calendar.Models;
 using dentatsukun.Resx;
 using System;
 using System.Collections.Generic;

@@ -64,7 +64,7 @@ namespace dentatsukun.Views
                 // logger is treated as being offline and is reported to the user.
                 if (config.currentAccount.uid != null)
                 {
-                    System.IO.Stream logResult = (new LogMessage()).displayError(
+                    var logResult = (new LogMessage()).displayError(
                         e, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:ScheduleDetailPage.constructor()]"
                         );
                     if (logResult == null)
@@ -149,7 +149,7 @@ namespace dentatsukun.Views
                 // Any failure while filling the view leaves the earlier label values on screen.
                 if (config.currentAccount.uid != null)
                 {
-                    System.IO.Stream logResult = (new LogMessage()).displayError(
+                    var logResult = (new LogMessage()).displayError(
                         exception, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:ScheduleDetailPage.setScheduleView()]"
                         );
                     if (logResult == null)
@@ -294,7 +294,7 @@ namespace dentatsukun.Views
             {
                 // Unlike the constructor and setScheduleView, this handler logs without first
                 // checking that the account id is present.
-                System.IO.Stream logResult = (new LogMessage()).displayError(
+                var logResult = (new LogMessage()).displayError(
                          exception, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:ScheduleDetailPage.RightSwipeGestureRecognizer_Swiped()]"
                           );
                 if (logResult == null)
@@ -323,7 +323,7 @@ namespace dentatsukun.Views
             }
             catch (Exception exception)
             {
-                System.IO.Stream logResult = (new LogMessage()).displayError(
+                var logResult = (new LogMessage()).displayError(
                          exception, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:DisplayLetterPage.LeftSwipeGestureRecognizer_Swiped()]"
                           );
                 if (logResult == null)
@@ -346,7 +346,7 @@ namespace dentatsukun.Views
             }
             catch (Exception exception)
             {
-                System.IO.Stream logResult = (new LogMessage()).displayError(
+                var logResult = (new LogMessage()).displayError(
                          exception, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:ScheduleDetailPage.RightSwipeGestureRecognizer_Swiped()]"
                           );
                 if (logResult == null)
@@ -369,7 +369,7 @@ namespace dentatsukun.Views
             }
             catch (Exception exception)
             {
-                System.IO.Stream logResult = (new LogMessage()).displayError(
+                var logResult = (new LogMessage()).displayError(
                          exception, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:ScheduleDetailPage.LeftSwipeGestureRecognizer_Swiped()]"
                           );
                 if (logResult == null)

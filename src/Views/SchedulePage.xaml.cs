@@ -2,7 +2,7 @@ using System;
 using System.Collections.ObjectModel;
 using Xamarin.Forms;
 using dentatsukun.Datas;
-using Models;
+using dentatsukun.Models;
 using System.IO;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
@@ -68,7 +68,7 @@ namespace dentatsukun.Views
             }
             catch (Exception Ex)
             {
-                string ret = new LogMessage().displayError(Ex, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:SchedulePage.OnAppearing()]");
+                var ret = new LogMessage().displayError(Ex, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:SchedulePage.OnAppearing()]");
                 // A null result from displayError is taken to mean the device is offline, so the
                 // offline alert is shown.
                 if (ret == null)
@@ -125,7 +125,7 @@ namespace dentatsukun.Views
                 if (config.currentAccount.uid != null)
                 {
                     // デバッグ時対策
-                    string ret = new LogMessage().displayError(Ex, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:SchedulePage.DisplayLoading()]");
+                    var ret = new LogMessage().displayError(Ex, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:SchedulePage.DisplayLoading()]");
                     if (ret == null)
                     {
                         await DisplayAlert(AppResources.Internet_Offline, AppResources.Check_signal_status, "OK");
@@ -171,7 +171,7 @@ namespace dentatsukun.Views
                 if (config.currentAccount.uid != null)
                 {
                     // デバッグ時対策
-                    string ret = new LogMessage().displayError(Ex, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:SchedulePage.DisplayLoading()]");
+                    var ret = new LogMessage().displayError(Ex, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:SchedulePage.DisplayLoading()]");
                     if (ret == null)
                     {
                         DisplayAlert(AppResources.Internet_Offline, AppResources.Check_signal_status, "OK");
@@ -192,7 +192,7 @@ namespace dentatsukun.Views
             catch (Exception e)
             {
                 // A null result from displayError is taken to mean the device is offline.
-                String m = new LogMessage().displayError(e, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:SchedulePage.initApi()]");
+                var m = new LogMessage().displayError(e, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:SchedulePage.initApi()]");
                 if (m == null)
                 {
                     DisplayAlert("インターネットがオフラインの様です", "電波状況を確認してください", "OK");
@@ -260,7 +260,7 @@ namespace dentatsukun.Views
             {
                 // A null result from displayError is taken to mean the device is offline. In every
                 // failure case the caller receives null.
-                string ret = new LogMessage().displayError(Ex, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:SchedulePage.getScheduleData()]");
+                var ret = new LogMessage().displayError(Ex, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:SchedulePage.getScheduleData()]");
                 if (ret == null)
                 {
                     await DisplayAlert("インターネットがオフラインの様です", "電波状況を確認してください", "OK");
@@ -325,7 +325,7 @@ namespace dentatsukun.Views
             catch (Exception Ex)
             {
                 // A null result from displayError is taken to mean the device is offline.
-                string ret = new LogMessage().displayError(Ex, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:SchedulePage.listView_ItemTapped()]");
+                var ret = new LogMessage().displayError(Ex, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:SchedulePage.listView_ItemTapped()]");
                 if (ret == null)
                 {
                     await DisplayAlert(AppResources.Internet_Offline, AppResources.Check_signal_status, "OK");

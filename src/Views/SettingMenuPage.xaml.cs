@@ -108,7 +108,7 @@ namespace dentatsukun.Views
                 if (config.currentAccount.uid != null)
                 {
                     //ユーザ情報未取得の場合はエラーメッセージを表示しない
-                    string result = new LogMessage().displayError(ex, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:AccountManagementPage.setListView()]");
+                    var result = new LogMessage().displayError(ex, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:AccountManagementPage.setListView()]");
 
                     // A null result is treated as offline; the alert appears at most once for the
                     // lifetime of this page instance.
@@ -182,7 +182,7 @@ namespace dentatsukun.Views
                 if (config.currentAccount.uid != null)
                 {
                     //ユーザ情報未取得の場合はエラーメッセージを表示しない
-                    string result = new LogMessage().displayError(ex, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:AccountManagementPage.listView_ItemTapped()]");
+                    var result = new LogMessage().displayError(ex, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:AccountManagementPage.listView_ItemTapped()]");
                     if (result == null && !isDisplayedOfflineAlert)
                     {
                         await DisplayAlert(AppResources.Internet_Offline, AppResources.Check_signal_status, "OK");
