@@ -77,10 +77,14 @@ namespace dentatsukun.Datas
                     this.device_token = this.config.device_id;
                 }
             } catch (Exception e) {
-                LogMessage log = new LogMessage();
                 // The log entry uses a fixed address and uid, not this instance's values, so it
-                // does not depend on the failing instance's state.
-                log.displayError(e, "https://test.server.example", "u0000000", "[ERR:ApiClient.ApiClient]");
+                // does not depend on the failing instance's state. The log host's own failure is
+                // not logged: that would build the same, not yet cached, instance again without end.
+                if (this.address != "https://test.server.example")
+                {
+                    LogMessage log = new LogMessage();
+                    log.displayError(e, "https://test.server.example", "u0000000", "[ERR:ApiClient.ApiClient]");
+                }
             }
         }
 
