@@ -6,6 +6,9 @@ using System.IO;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
+using dentatsukun.Resx;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
 using Phone;
 using Xunit;
 
@@ -56,5 +59,43 @@ namespace dentatsukun.Tests
             }
             throw new Xunit.Sdk.XunitException($"no {kind} \"{text}\" on the screen:\n{screen}");
         }
+    }
+
+    /// <summary>
+    /// The stand-in server started in-process with the README's sample data, and a fresh phone on
+    /// which the user has registered an account of it through LoginPage, the scanner and
+    /// InitialSettingPage, so that it shows HomePage.
+    /// </summary>
+    sealed class AppSession : IDisposable
+    {
+        public readonly WebApplication Server = global::Server.ServerApp.Start(Path.Combine(AppContext.BaseDirectory, "sample-data.json"), 0);
+        public readonly global::Server.Store Store;
+        public readonly StandInPhone Phone = TestPhone.Fresh();
+        public string Screen;
+
+        public AppSession(string uid = "u1234567", string password = "1234", string relation = "母")
+        {
+            Store = Server.Services.GetRequiredService<global::Server.Store>();
+            Screen = Phone.Start();
+            Register(uid, password, relation);
+        }
+
+        /// <summary>Registers the account from the login page that the phone shows.</summary>
+        public void Register(string uid, string password, string relation)
+        {
+            Tap("Button", AppResources.Login);
+            Type("Entry", "QR code", "{\"access_regserver\":{\"server_address\":\"" + Store.BaseAddress + "\",\"uid\":\"" + uid + "\",\"did\":\"\"}}");
+            Type("Entry", AppResources.Input_Initial_Password, password);
+            Screen = Phone.Pick(TestPhone.Find(Screen, "Picker", ""), relation);
+            Tap("Button", AppResources.Regist);
+        }
+
+        public string Tap(string kind, string text) => Screen = Phone.Tap(TestPhone.Find(Screen, kind, text));
+
+        public string Type(string kind, string text, string typed) => Screen = Phone.Type(TestPhone.Find(Screen, kind, text), typed);
+
+        public string Answer(string button) => Screen = Phone.Answer(button);
+
+        public void Dispose() => Server.DisposeAsync().AsTask().Wait();
     }
 }
