@@ -41,7 +41,6 @@ namespace dentatsukun.Views
             OnSettingIconTapped = new Command(OnSettingIcon_Tapped);  //設定
             OnFaqIconTapped = new Command(OnFaqIcon_Tapped);       //FAQ
             OnHeaderLogoTapped = new Command(OnHeaderLogo_Tapped);    //ホームアイコン
-            BindingContext = this;
         }
 
         //----------------------------------------------------------------
