@@ -83,11 +83,17 @@ namespace dentatsukun.Tests
         /// <summary>Registers the account from the login page that the phone shows.</summary>
         public void Register(string uid, string password, string relation)
         {
-            Tap("Button", AppResources.Login);
-            Type("Entry", "QR code", "{\"access_regserver\":{\"server_address\":\"" + Store.BaseAddress + "\",\"uid\":\"" + uid + "\",\"did\":\"\"}}");
+            Scan(uid);
             Type("Entry", AppResources.Input_Initial_Password, password);
             Screen = Phone.Pick(TestPhone.Find(Screen, "Picker", ""), relation);
             Tap("Button", AppResources.Regist);
+        }
+
+        /// <summary>Taps Login on the login page and gives the scanner the account's registration text.</summary>
+        public string Scan(string uid)
+        {
+            Tap("Button", AppResources.Login);
+            return Type("Entry", "QR code", "{\"access_regserver\":{\"server_address\":\"" + Store.BaseAddress + "\",\"uid\":\"" + uid + "\",\"did\":\"\"}}");
         }
 
         public string Tap(string kind, string text) => Screen = Phone.Tap(TestPhone.Find(Screen, kind, text));
