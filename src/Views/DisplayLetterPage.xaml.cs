@@ -218,6 +218,9 @@ namespace dentatsukun.Views
                 replyListView.ItemsSource = null;
                 choiceListView.ItemsSource = null;
                 choiceViewStack.IsVisible = false;
+                replyMessageButton.IsVisible = false;
+                choiceTitleLabel.IsVisible = true;
+                choiceList = new List<string>();
 
                 letterStack.BindingContext = ld;
 
@@ -302,6 +305,7 @@ namespace dentatsukun.Views
 
 
                     rc = new ObservableCollection<Choice>();
+                    selectionDic.Clear();
                     if (ld.reply_choices_ml != null)
                     {
                         foreach (var posts in ld.reply_choices_ml)
@@ -526,6 +530,7 @@ namespace dentatsukun.Views
                         await DisplayAlert(AppResources.Send_completely, AppResources.Sent_message, "OK");
                         popupView.IsVisible = false;
                         choiceList = new List<string>();
+                        getSelectedLetter(ld.letter_id,currentLetterId,null);
                         setLetter();
                         updateReply();
                     }
