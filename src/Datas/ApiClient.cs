@@ -817,8 +817,8 @@ namespace dentatsukun.Datas
                     parameters.Add("uid", this.uid);
                     parameters.Add("_csrfToken", this._csrfToken);
                     parameters.Add("auth_token", authToken);
-                    // hid is a parameter but is not put into this form. Only temperature,
-                    // conditions and detail are sent with the credentials.
+                    // hid names the record to update; it is empty for a new record.
+                    parameters.Add("hid", hid);
                     parameters.Add("temperature", temperature);
                     parameters.Add("conditions", conditions);
                     parameters.Add("detail", detail);

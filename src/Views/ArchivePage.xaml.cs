@@ -367,7 +367,7 @@ namespace dentatsukun.Views
 			try
 			{
 				((Button)sender).Opacity = 0.7;
-				selectedPurposeStr = null;
+				selectedPurposeStr = config.selectedPurposeStr = null;
 				currentPageInt = 1;
 				setListView(selectedPurposeStr, currentPageInt);
 			}

@@ -216,9 +216,11 @@ namespace dentatsukun.Views
                 jname.Text = fileData.jname;
                 comment.Text = fileData.comment;
                 update.Text = fileData.update;
-                // The old preview is cleared first, so a PDF entry never shows the image of the
-                // file viewed before it.
+                // The old preview and the previous file's type controls are cleared first, so an
+                // entry never shows the image or PDF button of the file viewed before it.
                 photoImage.Source = null;
+                iconImage.IsVisible = true;
+                PdfButton.IsVisible = viewerLabel.IsVisible = noDataLabel.IsVisible = false;
                 //各項目のデータを表示
                 if (fileData.imageStr == "image")
                 {

@@ -615,10 +615,11 @@ namespace Phone
         }
 
         // ImageSource.FromResource keeps the resource's name only inside its stream delegate; Forms
-        // has no public way to read it back, so the delegate's captured strings are looked at.
+        // has no public way to read it back, so the delegate's captured strings are looked at (a
+        // closure's only: a page's own fields are not the image).
         static string ResourceName(Delegate loader, int depth)
         {
-            if (loader?.Target == null || depth > 3) return null;
+            if (loader?.Target == null || depth > 3 || !loader.Target.GetType().IsDefined(typeof(System.Runtime.CompilerServices.CompilerGeneratedAttribute))) return null;
             foreach (var field in loader.Target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
             {
                 var value = field.GetValue(loader.Target);
