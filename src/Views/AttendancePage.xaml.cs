@@ -138,7 +138,7 @@ namespace dentatsukun.Views
                 // to tap a date first.
                 if (!closingDates.Contains(todayStr))
                 {
-                    setInputArea(DateTime.Today.ToString("yyyy-MM-dd"));
+                    setInputArea(todayStr);
                 }
                 setEventsToCalendar();
 
@@ -992,9 +992,9 @@ namespace dentatsukun.Views
                             reasonOtherStr = "";
                             // The sent date is recorded in config and saved, so it stays marked as
                             // sent after the page or app is reopened.
-                            if(!(config.datesOptionsModifiedList.Contains(date)))
+                            if(!(config.datesOptionsModifiedList.Contains(tempDate.ToString("yyyy-MM-d"))))
                             {
-                                config.datesOptionsModifiedList.Add(date);
+                                config.datesOptionsModifiedList.Add(tempDate.ToString("yyyy-MM-d"));
                             }
                             config.needUpdateAttendanceDateList = true;
                             config.Save();
@@ -1090,9 +1090,9 @@ namespace dentatsukun.Views
 
                             // The date is removed from the stored sent list, so the calendar and
                             // the button label treat it as unsent from now on.
-                            if (config.datesOptionsModifiedList.Contains(dateStr))
+                            if (config.datesOptionsModifiedList.Contains(tempDate.ToString("yyyy-MM-d")))
                             {
-                                config.datesOptionsModifiedList.Remove(dateStr);
+                                config.datesOptionsModifiedList.Remove(tempDate.ToString("yyyy-MM-d"));
                             }
                             config.needUpdateAttendanceDateList = true;
                             config.Save();

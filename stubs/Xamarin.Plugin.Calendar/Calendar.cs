@@ -1,8 +1,9 @@
 // Stand-in for the Xamarin.Plugin.Calendar package (not served by NuGet here): a month calendar
 // made of plain Forms views. It shows the HeaderSectionTemplate's content (bound to the calendar),
 // the week day names of Culture and one Button a day, its text the day number. Days before
-// MinimumDate are disabled, days that are keys of Events take the event's colours, and tapping a
-// day selects it and runs DayTappedCommand with that date.
+// MinimumDate are disabled, days that are keys of Events take the event's colours (the background
+// colour also written after the number), and tapping a day selects it and runs DayTappedCommand
+// with that date.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -267,6 +268,8 @@ namespace Xamarin.Plugin.Calendar.Controls
                     ?? personal?.EventIndicatorColor ?? EventIndicatorColor;
                 button.TextColor = (selected ? personal?.EventIndicatorSelectedTextColor : null)
                     ?? personal?.EventIndicatorTextColor ?? EventIndicatorTextColor;
+                // No colour reaches the console screen, so the day's text names its indicator colour.
+                button.Text += " [" + button.BackgroundColor.ToHex() + "]";
             }
             else if (selected)
             {
