@@ -222,7 +222,6 @@ namespace dentatsukun.Views
                 accountLabel.Text = config.currentAccount.org_belong + "\u3000" + config.currentAccount.class_belong + "\r\n" + config.currentAccount.user_name;
                 homeIconImage.Source = ImageSource.FromResource("dentatsukun.img.dentatsu_icon.png");
                 FooterCopyright.Text = footerTxt;
-                FooterCopyright.Url = HPlinkStr;
                 FaqIconImage.Source = ImageSource.FromResource("dentatsukun.img.faq_icon_outline.png");
                 AddIconImage.Source = ImageSource.FromResource("dentatsukun.img.add_icon_outline.png");
                 NewsIconImage.Source = ImageSource.FromResource("dentatsukun.img.news_icon_outline.png");
