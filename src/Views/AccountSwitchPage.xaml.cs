@@ -454,13 +454,14 @@ namespace dentatsukun.Views
                 // The user has to dismiss this alert before anything changes. Until then,
                 // config.currentAccount is still the previous account.
                 await DisplayAlert(AppResources.Account_switching, AppResources.Switched_account + "：" + account.user_name, "OK");
-                // A different server makes the cached home result stale, and the same-server flag
-                // is cleared for code that reads it later.
+                // A different server makes the cached home result stale. The same-server flag is
+                // cleared on every switch, so HomePage fetches the chosen account's menu, news and
+                // banners again: accounts on one server can have different functions.
                 if (config.currentAccount.server_address != account.server_address)
                 {
                     config.homeResult = null;
-                    config.isSameServer = false;
                 }
+                config.isSameServer = false;
                 ApiClient apiClient = ApiClient.GetInstance(account.server_address, account.uid);
                 // The cached home result is also dropped whenever the target account's client
                 // already holds a CSRF token, even on the same server.
