@@ -28,7 +28,7 @@ namespace dentatsukun
         private string configFilePath = "dentatsuConfigDirectory";
 
         public Dictionary<string, string> serverBadgeDic { get; set; } = new Dictionary<string, string>();
-        public string lang { get; set; } = "ja";
+        public string lang { get; set; }
         public DatesOptionsResult datesOptionsResult { get; set; } = new DatesOptionsResult();
         public SortedSet<string> datesOptionsModifiedList { get; set; } = new SortedSet<string>();
         public SortedSet<string> datesOptionsClosingList { get; set; } = new SortedSet<string>();
