@@ -1,10 +1,13 @@
 // Stand-in for the Android head project's part: the app's DependencyService implementations
-// (ILocalize, IPhotoPickerService) that a platform project would register before `new App()`.
+// (ILocalize, IPhotoPickerService) that a platform project would register before `new App()`,
+// and the push service's registration token it keeps in AppConfig.device_id.
 using System;
 using System.Globalization;
 using System.IO;
+using System.Security.Cryptography;
 using System.Threading;
 using System.Threading.Tasks;
+using dentatsukun;
 using dentatsukun.Dependency;
 using dentatsukun.Interfaces;
 
@@ -38,6 +41,18 @@ namespace Phone
             var path = await Phone.AskForPhoto();
             if (string.IsNullOrWhiteSpace(path)) return null;
             return File.OpenRead(path.Trim());
+        }
+    }
+
+    /// <summary>The push service's registration: this install's token, kept as AppConfig.device_id.</summary>
+    static class PushRegistration
+    {
+        public static void Register()
+        {
+            var config = AppConfig.getInstance();
+            if (!string.IsNullOrEmpty(config.device_id)) return;
+            config.device_id = Convert.ToHexString(RandomNumberGenerator.GetBytes(32)).ToLowerInvariant();
+            config.Save();
         }
     }
 }

@@ -103,6 +103,7 @@ namespace Phone
             PhotoPicker.Phone = this;
             loop.Invoke(() =>
             {
+                PushRegistration.Register();
                 app = new dentatsukun.App();
                 SyncShownPage();
                 app.SendStart();
@@ -221,7 +222,7 @@ namespace Phone
             switch (dialog)
             {
                 case AlertArguments alert:
-                    if (Is(alert.Accept) || (Is("ok") && alert.Accept != null)) alert.SetResult(true);
+                    if (Is(alert.Accept) || (Is("ok") && alert.Accept != null && !Is(alert.Cancel))) alert.SetResult(true);
                     else if (Is(alert.Cancel) || Is("ok") || Is("cancel")) alert.SetResult(false);
                     else throw new PhoneError($"the alert has no button \"{answer}\"");
                     break;
@@ -524,7 +525,7 @@ namespace Phone
                     if (spinner.IsRunning) Line(spinner, "ActivityIndicator", "running", tap, null, gestures);
                     return;
                 case Image image:
-                    Line(image, "Image", SourceText(image.Source), tap, null, gestures);
+                    Line(image, "Image", SourceText(image.Source) + (image.Scale != 1 ? " (zoomed x" + image.Scale.ToString(CultureInfo.InvariantCulture) + ")" : ""), tap, null, gestures);
                     return;
                 case ImageButton imageButton:
                     Line(imageButton, "ImageButton", SourceText(imageButton.Source), true, null, gestures);
@@ -548,6 +549,9 @@ namespace Phone
                     return;
             }
             foreach (var child in ((IElementController)element).LogicalChildren.ToList()) Walk(child, tap);
+            // A layout that shows nothing but a gradient background: its colours, top to bottom.
+            if (spots.Count == before && element is Layout painted && painted.Background is GradientBrush brush && !brush.IsEmpty)
+                Line(painted, "Gradient", string.Join(" -> ", brush.GradientStops.Select(stop => stop.Color.ToHex())), tap, null, gestures);
             // A tappable box or layout that shows no text still gets a number to tap.
             if (spots.Count == before && Tappable(element) && !(element is Page))
                 Line(element, element.GetType().Name, "", tap, null, gestures);
