@@ -23,8 +23,12 @@ namespace dentatsukun.Tests
         static string Alert(string title, string message) => $"--- Alert: {title}\n    {message}\n";
 
         /// <summary>Taps the list item whose label reads exactly the text.</summary>
-        static string TapItem(AppSession s, string text) =>
-            s.Screen = s.Phone.Tap(int.Parse(Regex.Match(s.Screen, @"^\[(\d+)\]\* Label: " + Regex.Escape(text) + "$", RegexOptions.Multiline).Groups[1].Value));
+        static string TapItem(AppSession s, string text)
+        {
+            var item = Regex.Match(s.Screen, @"^\[(\d+)\]\* Label: " + Regex.Escape(text) + "$", RegexOptions.Multiline);
+            Assert.True(item.Success, $"no item \"{text}\" on the screen:\n{s.Screen}");
+            return s.Screen = s.Phone.Tap(int.Parse(item.Groups[1].Value));
+        }
 
         /// <summary>From HomePage: Settings, Account management, the account, then the menu item.</summary>
         static string Open(AppSession s, string name, string item)

@@ -157,20 +157,10 @@ namespace dentatsukun.Tests
         {
             using var s = new AppSession();
             TapExactly(s, "Label", "行事予定");
-            var console = Console.Out;
-            var output = new StringWriter();
-            Console.SetOut(output);
-            try
-            {
-                s.Tap("Image", "pdf.png");
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
+            var output = TestPhone.Printed(() => s.Tap("Image", "pdf.png"));
 
             var path = Path.Combine(FileSystem.CacheDirectory, Ym + "schedule.pdf");
-            Assert.Contains("[open file] " + path, output.ToString());
+            Assert.Contains("[open file] " + path, output);
             var pdf = s.Store.Data.files.Single(f => f.fid == s.Store.Data.schedule_pdfs[Ym]);
             Assert.Equal(File.ReadAllBytes(Path.Combine(s.Store.FilesDir, pdf.file_name)), File.ReadAllBytes(path));
         }

@@ -15,16 +15,6 @@ namespace dentatsukun.Tests
 
         static byte[] ServerFile(AppSession s, string name) => File.ReadAllBytes(Path.Combine(s.Store.FilesDir, name));
 
-        /// <summary>Runs the action and returns what the device printed meanwhile ([open file], [share] ...).</summary>
-        static string Device(Action action)
-        {
-            var printed = new StringWriter();
-            var console = Console.Out;
-            Console.SetOut(printed);
-            try { action(); } finally { Console.SetOut(console); }
-            return printed.ToString();
-        }
-
         [Fact]
         public void FilesAreListedAndFilteredByPurpose()
         {
@@ -81,9 +71,9 @@ namespace dentatsukun.Tests
             screen = s.Tap("Label", "今月の献立");
             Assert.Contains("Label: menu.pdf", screen);
             var pdf = Path.Combine(Cache, "menu.pdf");
-            Assert.Contains("[open file] " + pdf, Device(() => s.Tap("Button", AppResources.PDF_preview)));
+            Assert.Contains("[open file] " + pdf, TestPhone.Printed(() => s.Tap("Button", AppResources.PDF_preview)));
             Assert.Equal(ServerFile(s, "menu.pdf"), File.ReadAllBytes(pdf));
-            Assert.Contains("[share] menu.pdf: " + pdf, Device(() => s.Tap("Button", AppResources.Get_data)));
+            Assert.Contains("[share] menu.pdf: " + pdf, TestPhone.Printed(() => s.Tap("Button", AppResources.Get_data)));
 
             s.Tap("Label", "行事予定");
             screen = s.Tap("Label", "持ち物リス");

@@ -64,31 +64,20 @@ namespace dentatsukun.Tests
         public void BannersOpenAtOnceTheFooterLinkOnlyAfterOk()
         {
             using var s = new AppSession();
-            var browser = new StringWriter();
-            var console = Console.Out;
-            Console.SetOut(browser);
-            try
-            {
-                s.Tap("Image", "/static/banner");
-                Assert.Contains("[browser] " + s.Store.BaseAddress + "/", browser.ToString());
-                var click = s.Store.Data.clicks.Single();
-                Assert.Equal(("banners", "u1234567"), (click.func, click.uid));
-                Assert.Contains(click.banner_id, new[] { "b1", "b2" });
+            Assert.Contains("[browser] " + s.Store.BaseAddress + "/", TestPhone.Printed(() => s.Tap("Image", "/static/banner")));
+            var click = s.Store.Data.clicks.Single();
+            Assert.Equal(("banners", "u1234567"), (click.func, click.uid));
+            Assert.Contains(click.banner_id, new[] { "b1", "b2" });
 
-                browser.GetStringBuilder().Clear();
+            Assert.DoesNotContain("[browser]", TestPhone.Printed(() =>
+            {
                 s.Tap("Label", "ひまわり保育園 TEL");
                 Assert.Contains("Alert: HP表示", s.Screen);
                 s.Answer("キャンセル");
-                Assert.DoesNotContain("[browser]", browser.ToString());
+            }));
 
-                s.Tap("Label", "ひまわり保育園 TEL");
-                s.Answer("OK");
-                Assert.Contains("[browser] " + s.Store.BaseAddress + "/", browser.ToString());
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
+            s.Tap("Label", "ひまわり保育園 TEL");
+            Assert.Contains("[browser] " + s.Store.BaseAddress + "/", TestPhone.Printed(() => s.Answer("OK")));
         }
 
         [Fact]

@@ -13,16 +13,6 @@ namespace dentatsukun.Tests
     [Collection("phone")]
     public class InfoPagesTests
     {
-        /// <summary>Runs the step and returns what the device stand-in printed meanwhile.</summary>
-        static string Device(Action step)
-        {
-            var old = Console.Out;
-            var printed = new StringWriter();
-            Console.SetOut(printed);
-            try { step(); } finally { Console.SetOut(old); }
-            return printed.ToString();
-        }
-
         /// <summary>The HTML the shown page's named web view was given.</summary>
         static string Html(string name) =>
             ((HtmlWebViewSource)Application.Current.MainPage.Navigation.NavigationStack.Last().FindByName<WebView>(name).Source).Html;
@@ -40,7 +30,7 @@ namespace dentatsukun.Tests
             Assert.Contains("<style>" + texts["faq.css"] + "</style>", Html("webView"));
             s.Tap("Label", "LINE公式アカウント");
             Assert.Contains("--- Alert: " + AppResources.Jump_Page, s.Screen);
-            Assert.Equal("[browser] https://liff.line.me/YOUR_LIFF_ID/?accountId=dentatsukun", Device(() => s.Answer("OK")).Trim());
+            Assert.Equal("[browser] https://liff.line.me/YOUR_LIFF_ID/?accountId=dentatsukun", TestPhone.Printed(() => s.Answer("OK")).Trim());
         }
 
         [Fact]
@@ -56,9 +46,9 @@ namespace dentatsukun.Tests
             Assert.Contains("WebView: Privacy / Your data is used only to keep in touch.", s.Screen);
             Assert.Contains("<style>" + s.Store.Data.texts["privacy.css"] + "</style>", Html("hybridWebView"));
             Assert.Equal("[mail] to: privacy@example.com; subject: " + AppResources.Inquiry_about_Dentatsukuns_privacy_policy + "; body:",
-                Device(() => s.Tap("Link", "mailto:")).Trim());
+                TestPhone.Printed(() => s.Tap("Link", "mailto:")).Trim());
             Assert.Contains("Link: 000-0000-0000 -> tel:", s.Screen);
-            Assert.Equal("[dialer] 000-0000-0000", Device(() => s.Tap("Link", "tel:")).Trim());
+            Assert.Equal("[dialer] 000-0000-0000", TestPhone.Printed(() => s.Tap("Link", "tel:")).Trim());
         }
 
         [Fact]
@@ -75,7 +65,7 @@ namespace dentatsukun.Tests
             foreach (var key in new[] { "api_version", "developer", "copyright" }) Assert.Contains("Label: " + info[key] + "\n", s.Screen);
             s.Tap("Label", info["website"]);
             Assert.Contains(info["website"] + "を開きます", s.Screen);
-            Assert.Equal("[browser] " + info["website"], Device(() => s.Answer("OK")).Trim());
+            Assert.Equal("[browser] " + info["website"], TestPhone.Printed(() => s.Answer("OK")).Trim());
         }
 
         [Fact]

@@ -84,24 +84,16 @@ namespace dentatsukun.Tests
         {
             var phone = TestPhone.Fresh();
             var screen = phone.Start();
-            var output = Console.Out;
-            var device = new StringWriter();
-            Console.SetOut(device);
-            try
+            var banner = TestPhone.Find(screen, "Label", "LINE公式アカウント");
+            Assert.Equal("", TestPhone.Printed(() =>
             {
-                var banner = TestPhone.Find(screen, "Label", "LINE公式アカウント");
                 Assert.Contains("--- Alert: " + AppResources.Jump_Page, phone.Tap(banner));
                 phone.Answer(AppResources.Cancel);
-                Assert.Equal("", device.ToString());
+            }));
 
-                phone.Tap(banner);
-                Assert.StartsWith("# LoginPage", phone.Answer("OK"));
-                Assert.Equal("[browser] https://liff.line.me/YOUR_LIFF_ID/?accountId=YOUR_ACCOUNT_ID", device.ToString().Trim());
-            }
-            finally
-            {
-                Console.SetOut(output);
-            }
+            phone.Tap(banner);
+            Assert.Equal("[browser] https://liff.line.me/YOUR_LIFF_ID/?accountId=YOUR_ACCOUNT_ID", TestPhone.Printed(() =>
+                Assert.StartsWith("# LoginPage", phone.Answer("OK"))).Trim());
         }
 
         [Fact]

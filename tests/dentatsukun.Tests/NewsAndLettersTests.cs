@@ -30,11 +30,7 @@ namespace dentatsukun.Tests
             s.Tap("Label", "園庭開放");
             Assert.StartsWith("# NoteDetailPage", s.Screen);
             Assert.Contains("WebView: 土曜日に園庭を開放します。", s.Screen);
-            var output = Console.Out;
-            var device = new StringWriter();
-            Console.SetOut(device);
-            try { s.Tap("Label", "詳しく"); } finally { Console.SetOut(output); }
-            Assert.Contains("[browser] " + s.Store.BaseAddress + "/", device.ToString());
+            Assert.Contains("[browser] " + s.Store.BaseAddress + "/", TestPhone.Printed(() => s.Tap("Label", "詳しく")));
             Assert.Contains(s.Store.Data.clicks, c => c.func == "notes" && c.note_id == "n3" && c.uid == "u1234567");
 
             s.Tap("Label", "持ち物のお..");

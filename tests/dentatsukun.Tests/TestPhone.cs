@@ -50,6 +50,16 @@ namespace dentatsukun.Tests
             typeof(AppConfig).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static)
                 .SetValue(null, Activator.CreateInstance(typeof(AppConfig), true));
 
+        /// <summary>Runs the step and returns what the device stand-in printed meanwhile ([browser] ..., [open file] ...).</summary>
+        public static string Printed(Action step)
+        {
+            var console = Console.Out;
+            var printed = new StringWriter();
+            Console.SetOut(printed);
+            try { step(); } finally { Console.SetOut(console); }
+            return printed.ToString();
+        }
+
         /// <summary>The number of the first screen line of that kind ("Button") whose text contains the text.</summary>
         public static int Find(string screen, string kind, string text)
         {
