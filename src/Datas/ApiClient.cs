@@ -21,7 +21,7 @@ namespace dentatsukun.Datas
         /// <summary>
         /// Instances are cached per address and uid pair for the life of the process. No entry is
         /// ever removed, so each pair keeps one HttpClient, one CSRF token and one last_access time
-        /// across every screen that calls GetInstance.
+        /// across every screen that calls GetInstance, once it has got its token.
         /// </summary>
         private static Dictionary<String, ApiClient> _inctances = new Dictionary<String, ApiClient>();
         public String address { get; set; }
@@ -95,8 +95,9 @@ namespace dentatsukun.Datas
             var key = address + "_" + uid;
             try {
                 // Nothing locks this check-then-add. Callers reaching it from several threads at
-                // once may each build an instance for the same key, and the last write wins.
-                if (!_inctances.ContainsKey(key))
+                // once may each build an instance for the same key, and the last write wins. An
+                // instance that got no CSRF token is built again, so a reload can reach the server.
+                if (!_inctances.ContainsKey(key) || !_inctances[key].existCsrfToken)
                 {
                     // Construction already does a blocking HTTP round trip for the CSRF token, so
                     // the first GetInstance for a key waits on the network.

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using dentatsukun.Resx;
+using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace dentatsukun.Tests
@@ -58,6 +59,33 @@ namespace dentatsukun.Tests
 
             Assert.Contains("おたより", s.Screen);
             Assert.DoesNotContain("Button: " + AppResources.Reload, s.Screen);
+        }
+
+        [Fact]
+        public void WhenTheServerCantBeReachedReloadAsksAgain()
+        {
+            using var s = new AppSession();
+            var registrations = s.Store.Data.registrations.ToList();
+            // The server goes down, and the app is started again.
+            s.Server.DisposeAsync().AsTask().Wait();
+            TestPhone.ResetConfig();
+            s.Screen = s.Phone.Start();
+
+            Assert.Contains("Alert: " + AppResources.CSRF_Error, s.Screen);
+            while (s.Screen.Contains("--- Alert")) s.Answer("OK");
+            var server = Server.ServerApp.Start(Path.Combine(AppContext.BaseDirectory, "sample-data.json"), new Uri(s.Store.BaseAddress).Port);
+            try
+            {
+                server.Services.GetRequiredService<Server.Store>().Data.registrations.AddRange(registrations);
+                s.Tap("Button", AppResources.Reload);
+
+                Assert.Contains("おたより", s.Screen);
+                Assert.DoesNotContain("Button: " + AppResources.Reload, s.Screen);
+            }
+            finally
+            {
+                server.DisposeAsync().AsTask().Wait();
+            }
         }
 
         [Fact]

@@ -2,10 +2,12 @@
 // tests' own. Every test that drives the phone goes in the "phone" collection: the phone, its
 // main loop and AppConfig are one per process.
 using System;
+using System.Collections;
 using System.IO;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
+using dentatsukun.Datas;
 using dentatsukun.Resx;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
@@ -45,10 +47,16 @@ namespace dentatsukun.Tests
             return new StandInPhone();
         }
 
-        /// <summary>Drops the loaded AppConfig singleton, so the next getInstance reads the stored files.</summary>
-        public static void ResetConfig() =>
+        /// <summary>
+        /// The app's process as started again: the AppConfig singleton is dropped, so the next
+        /// getInstance reads the stored files, and so are the server clients ApiClient keeps.
+        /// </summary>
+        public static void ResetConfig()
+        {
             typeof(AppConfig).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static)
                 .SetValue(null, Activator.CreateInstance(typeof(AppConfig), true));
+            ((IDictionary)typeof(ApiClient).GetField("_inctances", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+        }
 
         /// <summary>Runs the step and returns what the device stand-in printed meanwhile ([browser] ..., [open file] ...).</summary>
         public static string Printed(Action step)
