@@ -4,7 +4,6 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using dentatsukun.Resx;
@@ -22,33 +21,18 @@ namespace dentatsukun.Tests
 
         static string Alert(string title, string message) => $"--- Alert: {title}\n    {message}\n";
 
-        /// <summary>Taps the list item whose label reads exactly the text.</summary>
-        static string TapItem(AppSession s, string text)
-        {
-            var item = Regex.Match(s.Screen, @"^\[(\d+)\]\* Label: " + Regex.Escape(text) + "$", RegexOptions.Multiline);
-            Assert.True(item.Success, $"no item \"{text}\" on the screen:\n{s.Screen}");
-            return s.Screen = s.Phone.Tap(int.Parse(item.Groups[1].Value));
-        }
-
         /// <summary>From HomePage: Settings, Account management, the account, then the menu item.</summary>
         static string Open(AppSession s, string name, string item)
         {
             s.Tap("Image", "setting_icon");
             s.Tap("Label", AppResources.Account_management);
-            TapItem(s, name);
+            s.TapExactly("Label", name);
             return s.Tap("Label", item);
         }
 
         /// <summary>The AppConfig as the app saved it last (the newest file in its isolated store).</summary>
         static AppConfig Stored() => JsonConvert.DeserializeObject<AppConfig>(File.ReadAllText(
             Directory.GetFiles(Environment.GetEnvironmentVariable("XDG_DATA_HOME"), "app_data_*.json", SearchOption.AllDirectories).Max()));
-
-        /// <summary>The app started again on the same phone.</summary>
-        static string Restart(AppSession s)
-        {
-            TestPhone.ResetConfig();
-            return s.Screen = s.Phone.Start();
-        }
 
         [Fact]
         public void ContactDetailsAreShownUpdatedAndShownAgain()
@@ -105,7 +89,7 @@ namespace dentatsukun.Tests
             Open(s, Hanako, AppResources.Language);
             Assert.Contains("Label: 日本語", s.Screen);
 
-            TapItem(s, "英語");
+            s.TapExactly("Label", "英語");
             Assert.Contains(Alert(AppResources.Changed_Language, AppResources.Changed_Language + " to " + AppResources.English), s.Screen);
             Assert.Contains("Label: English", s.Screen);
             Assert.Equal(("en", "en"), (AppResources.Culture.Name, CultureInfo.DefaultThreadCurrentUICulture.Name));
@@ -117,7 +101,7 @@ namespace dentatsukun.Tests
 
             Assert.Equal("en", Stored().serverDic2[s.Store.BaseAddress].lang);
             AppResources.Culture = null;
-            Restart(s);
+            s.Restart();
             Assert.Equal("en", AppResources.Culture.Name);
             Open(s, Hanako, AppResources.Language);
             Assert.Contains("Label: English", s.Screen);
@@ -248,7 +232,7 @@ namespace dentatsukun.Tests
             Assert.Equal(new[] { "u7654321" }, Stored().accountList.Select(a => a.uid));
             Assert.Contains(s.Store.BaseAddress, AppConfig.getInstance().serverDic2.Keys);
 
-            Assert.StartsWith("# HomePage", Restart(s));
+            Assert.StartsWith("# HomePage", s.Restart());
             Assert.Contains(Taro, s.Screen);
             Open(s, Taro, AppResources.Delete_account);
             s.Tap("Button", AppResources.Delete);
@@ -260,7 +244,7 @@ namespace dentatsukun.Tests
             Assert.StartsWith("# LoginPage", s.Screen);
             Assert.Empty(Stored().accountList);
             Assert.Empty(AppConfig.getInstance().serverDic2);
-            Assert.StartsWith("# LoginPage", Restart(s));
+            Assert.StartsWith("# LoginPage", s.Restart());
         }
     }
 }

@@ -3,7 +3,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using dentatsukun.Resx;
 using Xamarin.Essentials;
 using Xunit;
@@ -20,15 +19,11 @@ namespace dentatsukun.Tests
         static DateTime Day(AppSession s, bool closed) =>
             Enumerable.Range(0, 60).Select(i => DateTime.Today.AddDays(1 - DateTime.Today.Day).AddMonths(1).AddDays(i)).First(d => s.Store.Closed(d) == closed);
 
-        // Taps the line of that kind whose whole text is the text (Home's menu, a calendar day with or without its mark).
-        static void TapExactly(AppSession s, string kind, string text) =>
-            s.Screen = s.Phone.Tap(int.Parse(Regex.Match(s.Screen, $@"^\[(\d+)\]\* {kind}: {text}( \[.*)?$", RegexOptions.Multiline).Groups[1].Value));
-
         // Moves the calendar from the shown month to the day's month with the header's arrows and taps the day.
         static void TapDay(AppSession s, DateTime shown, DateTime day)
         {
             for (int i = (day.Year - shown.Year) * 12 + day.Month - shown.Month; i != 0; i -= Math.Sign(i)) s.Tap("Label", i > 0 ? "→" : "←");
-            TapExactly(s, "Button", day.Day.ToString());
+            s.TapExactly("Button", day.Day.ToString());
         }
 
         static void Pick(AppSession s, string group, string label) => s.Screen = s.Phone.Pick(TestPhone.Find(s.Screen, "Picker", "（" + group + "）"), label);
@@ -36,7 +31,7 @@ namespace dentatsukun.Tests
         // From Home: opens the attendance page, taps the day, picks attendance and reason and sends them.
         static void Report(AppSession s, DateTime day, string attendance, string reason, string other = null)
         {
-            TapExactly(s, "Label", "出欠連絡");
+            s.TapExactly("Label", "出欠連絡");
             TapDay(s, DateTime.Today, day);
             Pick(s, "出欠", attendance);
             Pick(s, "理由", reason);
@@ -77,7 +72,7 @@ namespace dentatsukun.Tests
         {
             using var s = new AppSession();
             var day = Day(s, false);
-            TapExactly(s, "Label", "出欠連絡");
+            s.TapExactly("Label", "出欠連絡");
             TapDay(s, DateTime.Today, day);
 
             s.Tap("Button", AppResources.Send);
@@ -132,7 +127,7 @@ namespace dentatsukun.Tests
         public void TheScheduleListsTheMonthsEventsTheirDetailsAndOtherMonths()
         {
             using var s = new AppSession();
-            TapExactly(s, "Label", "行事予定");
+            s.TapExactly("Label", "行事予定");
 
             Assert.StartsWith("# SchedulePage", s.Screen);
             Assert.All(new[] { "身体測定", "誕生会", "さくら組懇談会" }, title => Assert.Contains("Label: " + title, s.Screen));
@@ -156,7 +151,7 @@ namespace dentatsukun.Tests
         public void TheMonthsPdfIsDownloadedIntoTheCacheAndHandedToTheFileViewer()
         {
             using var s = new AppSession();
-            TapExactly(s, "Label", "行事予定");
+            s.TapExactly("Label", "行事予定");
             var output = TestPhone.Printed(() => s.Tap("Image", "pdf.png"));
 
             var path = Path.Combine(FileSystem.CacheDirectory, Ym + "schedule.pdf");

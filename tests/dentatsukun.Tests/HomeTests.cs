@@ -47,8 +47,7 @@ namespace dentatsukun.Tests
             // The facility removes the phone's registration, and the app is started again.
             var registrations = s.Store.Data.registrations.ToList();
             s.Store.Data.registrations.Clear();
-            TestPhone.ResetConfig();
-            s.Screen = s.Phone.Start();
+            s.Restart();
 
             Assert.Contains("Alert: " + AppResources.Failed_to_get_data, s.Screen);
             Assert.DoesNotContain("おたより", s.Screen);
@@ -68,8 +67,7 @@ namespace dentatsukun.Tests
             var registrations = s.Store.Data.registrations.ToList();
             // The server goes down, and the app is started again.
             s.Server.DisposeAsync().AsTask().Wait();
-            TestPhone.ResetConfig();
-            s.Screen = s.Phone.Start();
+            s.Restart();
 
             Assert.Contains("Alert: " + AppResources.CSRF_Error, s.Screen);
             while (s.Screen.Contains("--- Alert")) s.Answer("OK");

@@ -120,6 +120,21 @@ namespace dentatsukun.Tests
 
         public string Answer(string button) => Screen = Phone.Answer(button);
 
+        /// <summary>Taps the line of that kind whose whole text is the text (a calendar day may carry its mark after it).</summary>
+        public string TapExactly(string kind, string text)
+        {
+            var line = Regex.Match(Screen, $@"^\[(\d+)\]\* {kind}: {Regex.Escape(text)}( \[.*)?$", RegexOptions.Multiline);
+            Assert.True(line.Success, $"no {kind} \"{text}\" on the screen:\n{Screen}");
+            return Screen = Phone.Tap(int.Parse(line.Groups[1].Value));
+        }
+
+        /// <summary>The app started again on the same phone.</summary>
+        public string Restart()
+        {
+            TestPhone.ResetConfig();
+            return Screen = Phone.Start();
+        }
+
         public void Dispose() => Server.DisposeAsync().AsTask().Wait();
     }
 }
