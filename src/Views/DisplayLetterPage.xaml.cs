@@ -334,6 +334,7 @@ namespace dentatsukun.Views
                 }
 
 
+                webView.Navigating -= browser_Navigated;
                 webView.Navigating += browser_Navigated;
 
                 RegisterAction();

@@ -146,6 +146,7 @@ namespace dentatsukun.Views
                     {
                         // The number is passed on with the scheme stripped; PlacePhoneCall
                         // swallows any dialer error.
+                        e.Cancel = true;
                         url = e.Url.Replace("tel:", "");
                         PlacePhoneCall(url);
                     }
@@ -169,6 +170,7 @@ namespace dentatsukun.Views
             {
                 // Attached before the source is set so links in the loaded page are routed through
                 // browser_Navigated.
+                hybridWebView.Navigating -= browser_Navigated;
                 hybridWebView.Navigating += browser_Navigated;
 
                 var html = getPrivacyHtml();
@@ -354,8 +356,8 @@ namespace dentatsukun.Views
             finally
             {
                 // Runs even when loading fails, so the spinner shown in the constructor is always
-                // removed.
-                DisplayLoading();
+                // removed; on a later appearance it is not running and stays off.
+                if (indicator.IsRunning) DisplayLoading();
             }
         }
 

@@ -65,9 +65,8 @@ namespace dentatsukun.Views
             {
                 // Runs after both a normal return and the early return in the catch, so the
                 // spinner is always removed once the first appearance finishes. On a later
-                // appearance the spinner is not running, so this call shows it again instead of
-                // hiding it.
-                DisplayLoading();
+                // appearance the spinner is not running and stays off.
+                if (indicator.IsRunning) DisplayLoading();
             }
         }
         #endregion

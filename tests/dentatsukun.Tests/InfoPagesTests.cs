@@ -28,6 +28,9 @@ namespace dentatsukun.Tests
             Assert.StartsWith("# TroublePage", s.Screen);
             Assert.Contains("WebView: Q. パスワードを忘れました。 / A. 園にお問い合わせください。", s.Screen);
             Assert.Contains("<style>" + texts["faq.css"] + "</style>", Html("webView"));
+            s.Tap("Image", "news_icon_outline");
+            s.Screen = s.Phone.Back();
+            Assert.DoesNotContain("ActivityIndicator", s.Screen);
             s.Tap("Label", "LINE公式アカウント");
             Assert.Contains("--- Alert: " + AppResources.Jump_Page, s.Screen);
             Assert.Equal("[browser] https://liff.line.me/YOUR_LIFF_ID/?accountId=dentatsukun", TestPhone.Printed(() => s.Answer("OK")).Trim());
@@ -45,10 +48,15 @@ namespace dentatsukun.Tests
             Assert.StartsWith("# PrivacyPage", s.Screen);
             Assert.Contains("WebView: Privacy / Your data is used only to keep in touch.", s.Screen);
             Assert.Contains("<style>" + s.Store.Data.texts["privacy.css"] + "</style>", Html("hybridWebView"));
+            // Shown again after the footer's News: no spinner left, each link handled once.
+            s.Tap("Image", "news_icon_outline");
+            s.Screen = s.Phone.Back();
+            Assert.DoesNotContain("ActivityIndicator", s.Screen);
             Assert.Equal("[mail] to: privacy@example.com; subject: " + AppResources.Inquiry_about_Dentatsukuns_privacy_policy + "; body:",
                 TestPhone.Printed(() => s.Tap("Link", "mailto:")).Trim());
             Assert.Contains("Link: 000-0000-0000 -> tel:", s.Screen);
             Assert.Equal("[dialer] 000-0000-0000", TestPhone.Printed(() => s.Tap("Link", "tel:")).Trim());
+            Assert.Contains("WebView: Privacy / Your data is used only to keep in touch.", s.Screen);
         }
 
         [Fact]

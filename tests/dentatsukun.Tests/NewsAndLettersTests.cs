@@ -53,6 +53,7 @@ namespace dentatsukun.Tests
         {
             using var s = new AppSession();
             var letter = s.Store.Data.letters.Single(l => l.letter_id == "l1");
+            letter.body += "<a href='" + s.Store.BaseAddress + "/'>詳しく</a>";
             s.Tap("Label", "おたより");
             Assert.Equal("func_letter", AppConfig.getInstance().funcParams["code"]);
             Assert.Matches(@"Label: \*\n.*Label: 遠足のお知らせ\n.*Label: 来週の遠足についてご質問があれば返信して\.\.\.\n.*Label: 1\n", s.Screen);
@@ -73,6 +74,7 @@ namespace dentatsukun.Tests
             Assert.Contains("Label: 雨具は要りますか", s.Screen);
             Assert.Contains(letter.replies, r => r.uid == "u1234567" && r.type == 1 && r.body == "雨具は要りますか");
             Assert.Contains("u1234567", letter.read);
+            Assert.Equal("[browser] " + s.Store.BaseAddress + "/", TestPhone.Printed(() => s.Tap("Link", "詳しく")).Trim());
 
             s.Screen = s.Phone.Back();
             Assert.Matches(@"Label: 遠足のお知らせ\n.*Label: 来週の遠足についてご質問があれば返信して\.\.\.\n.*Label: 11月", s.Screen);
