@@ -1346,15 +1346,18 @@ namespace dentatsukun.Views
                 // reloaded, so the reload uses it.
                 api = ApiClient.GetInstance(config.currentAccount.server_address, config.currentAccount.uid);
                 setWallPaper();
-                // getMenu is cleared so that updateMenuLabels fetches the menu again after
-                // setListView. The order matches the first appearance: menu, labels, notes, then
-                // banners.
-                getMenu = false;
+                // The order matches the first appearance: menu, labels, notes, then banners. The
+                // arrow and the footer text that a failed load cleared are set again, and getMenu
+                // is cleared afterwards, as OnAppearing does, so the next appearance fetches the
+                // menu again.
                 homeMenuTitleLabel.IsVisible = false;
+                arrowLabel.Text = "→";
                 setListView();
                 updateMenuLabels();
                 setNotes();
                 setBanners();
+                setHeaderFooter();
+                getMenu = false;
             }
             catch (Exception ex)
             {

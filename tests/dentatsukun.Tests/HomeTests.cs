@@ -79,6 +79,14 @@ namespace dentatsukun.Tests
 
                 Assert.Contains("おたより", s.Screen);
                 Assert.DoesNotContain("Button: " + AppResources.Reload, s.Screen);
+                Assert.Contains("Label: →\n", s.Screen);
+                Assert.Contains("Label: ひまわり保育園 TEL 000-0000-0000\n", s.Screen);
+                // Reading a letter changes おたより's count on the next return to Home.
+                s.Tap("Label", "おたより");
+                s.Tap("Label", "遠足のお知らせ");
+                s.Phone.Back();
+                s.Screen = s.Phone.Back();
+                Assert.Matches(@"Label: " + AppResources.Application + @"\n(.*\n)*.*おたより\n\[\d+\]\* Label: 2\n", s.Screen);
             }
             finally
             {
