@@ -21,11 +21,19 @@ namespace Phone
 
         public CultureInfo GetCurrentCultureInfo() => MachineCulture;
 
-        /// <summary>Sets the culture of the calling (main) thread and the default of new threads.</summary>
+        /// <summary>
+        /// Makes the culture the main thread's from then on (set in a work item of its own, as a
+        /// culture set inside the app's async handlers ends with them) and the default of new threads.
+        /// </summary>
         public void SetLocale(CultureInfo ci)
         {
             Thread.CurrentThread.CurrentCulture = ci;
             Thread.CurrentThread.CurrentUICulture = ci;
+            Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
+            {
+                Thread.CurrentThread.CurrentCulture = ci;
+                Thread.CurrentThread.CurrentUICulture = ci;
+            });
             CultureInfo.DefaultThreadCurrentCulture = ci;
             CultureInfo.DefaultThreadCurrentUICulture = ci;
         }

@@ -98,6 +98,9 @@ namespace dentatsukun.Tests
             s.Screen = s.Phone.Back();
             s.Tap("Label", AppResources.Account_setting);
             Assert.Contains("Picker: Please select = Mother  {", s.Screen);
+            s.Screen = s.Phone.Back();
+            s.Tap("Label", AppResources.Device_info);
+            Assert.Contains("Label: " + Stored().serverDic2[s.Store.BaseAddress].last_password_change.ToString(new CultureInfo("en")) + "\n", s.Screen);
 
             Assert.Equal("en", Stored().serverDic2[s.Store.BaseAddress].lang);
             AppResources.Culture = null;
