@@ -131,8 +131,8 @@ namespace dentatsukun.Views
                 isChangedAttendance = false;
                 isChangedReason = false;
 
-                // 画面の開始時は「今日」が選択された情報を表示する
-                string todayStr = DateTime.Today.ToString("yyyy-MM-d");
+                // 選択中の日付（画面の開始時は「今日」）の情報を表示する
+                string todayStr = tempDate.ToString("yyyy-MM-d");
                
                 // On a closing day the input area is not built when the page opens. The user has
                 // to tap a date first.
@@ -983,13 +983,9 @@ namespace dentatsukun.Views
                                     EventIndicatorSelectedTextColor = Color.Black
                                 });
                             }
-                            // The field values are blanked after a successful send. Sending again
-                            // without reloading the date would send empty strings.
-                            attendanceStr = "";
-                            transferStr = "";
-                            pickupStr = "";
-                            reasonStr = "";
-                            reasonOtherStr = "";
+                            // The field values stay as the form shows them, and the next send
+                            // is an update.
+                            isUpdateAttendance = true;
                             // The sent date is recorded in config and saved, so it stays marked as
                             // sent after the page or app is reopened.
                             if(!(config.datesOptionsModifiedList.Contains(tempDate.ToString("yyyy-MM-d"))))

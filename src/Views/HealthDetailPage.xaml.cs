@@ -140,12 +140,13 @@ namespace dentatsukun.Views
                 }
                 else
                 {
-                    // Setting SelectedIndex here raises the SelectedIndexChanged handlers, which
-                    // set isUpdated to true. This happens before the user touches anything.
                     TenPlacePicker.SelectedIndex = tens.IndexOf(_temperatureTensStr);
                     OnePlacePicker.SelectedIndex = oneAndDecimalPoint.IndexOf(_temperatureOneStr);
                     DecimalPointPicker.SelectedIndex = oneAndDecimalPoint.IndexOf(_temperaturePointStr);
                 }
+                // Setting SelectedIndex above raises the SelectedIndexChanged handlers, which set
+                // isUpdated to true before the user touches anything, so it is cleared here.
+                isUpdated = false;
 
                 // This is null when the options call fails. The foreach then throws, and the error
                 // is handled by the catch below.

@@ -54,15 +54,23 @@ namespace dentatsukun.Tests
             s.Answer("OK");
             Assert.Matches($@"\* Button: {day.Day} \[#", s.Screen);
             Assert.Contains($"* Button: {Day(s, true).Day} [#FFFF0000]", s.Screen);
+            Pick(s, "出欠", "早退");
+            s.TapExactly("Button", AppResources.Update);
+            Assert.Contains(AppResources.Update_complete, s.Screen);
+            s.Answer("OK");
 
             TapDay(s, day, day);
-            Assert.Contains("（出欠） = 欠席", s.Screen);
+            Assert.Contains("（出欠） = 早退", s.Screen);
             Pick(s, "出欠", "遅刻");
             s.Tap("Button", AppResources.Change);
 
             Assert.Contains(AppResources.Update_complete, s.Screen);
             Assert.Contains(AppResources.Updated_attendance_data, s.Screen);
             Assert.Equal("a3", Assert.Single(s.Store.Data.attendance).attendance);
+            s.Answer("OK");
+            s.Tap("Image", "news_icon_outline");
+            s.Screen = s.Phone.Back();
+            Assert.Contains("（出欠） = 遅刻", s.Screen);
             TestPhone.ResetConfig();
             Assert.Contains(day.ToString("yyyy-MM-d"), AppConfig.getInstance().datesOptionsModifiedList);
         }

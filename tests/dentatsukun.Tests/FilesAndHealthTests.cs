@@ -148,6 +148,10 @@ namespace dentatsukun.Tests
 
             screen = s.Tap("Button", AppResources.Enter_health);
             Assert.StartsWith("# HealthDetailPage", screen);
+            s.Tap("Button", AppResources.Regist);
+            Assert.Contains(AppResources.Send_as_is, s.Screen);
+            s.Answer(AppResources.Cancel);
+            Assert.Single(s.Store.Data.health);
             s.Screen = s.Phone.Pick(TestPhone.Find(screen, "Picker", "= 6"), "7");
             s.Screen = s.Phone.Pick(TestPhone.Find(s.Screen, "Picker", "= 0"), "2");
             s.Tap("Label", "せき");
@@ -162,6 +166,12 @@ namespace dentatsukun.Tests
             Assert.Equal((37.2, "13", "のどが痛い"), (added.temperature, added.conditions, added.detail));
             Assert.StartsWith("# HealthcarePage", screen);
             Assert.Matches($@"Label: {added.regist_time}\n[^\n]*Label: 37.2\n(?s:.*)Label: 36.5", screen);
+
+            s.Tap("Button", AppResources.Enter_health);
+            s.Tap("Button", AppResources.Regist);
+            s.Answer("OK");
+            Assert.Contains(AppResources.Registration_complete, s.Screen);
+            Assert.Contains(s.Store.Data.health, h => h.temperature == 36.0);
         }
 
         [Fact]
