@@ -60,7 +60,8 @@ namespace dentatsukun.Views
 		}
 		/// <summary>
 		/// The filter is read from config on every appearance, so a value stored there while this
-		/// page was covered is applied on return. The current page number is kept.
+		/// page was covered is applied on return. The current page number is kept unless the
+		/// filter changed, since the old page number may not exist in the new list.
 		/// </summary>
 		protected async override void OnAppearing()
 		{
@@ -69,6 +70,7 @@ namespace dentatsukun.Views
 			{
 				initApi();
 				
+				if (selectedPurposeStr != config.selectedPurposeStr) currentPageInt = 1;
 				selectedPurposeStr = config.selectedPurposeStr;
 				setListView(selectedPurposeStr, currentPageInt);
 			}
@@ -459,9 +461,11 @@ namespace dentatsukun.Views
 						if (result.Type == "success")
 						{
 							await this.DisplayAlert(Resx.AppResources.Update, Resx.AppResources.Success_to_update, "OK");
-							// The list is reloaded unfiltered from page 1 so the read badges
-							// refresh.
-							setListView(null, 1);
+							// The filter is dropped and the list reloaded from page 1 so the read
+							// badges refresh.
+							selectedPurposeStr = config.selectedPurposeStr = null;
+							currentPageInt = 1;
+							setListView(selectedPurposeStr, currentPageInt);
 						}
 						else
 						{

@@ -61,7 +61,7 @@ namespace dentatsukun.Views
                 // The API client is obtained before the list loads, because the mark-read button
                 // uses the field set here.
                 initApi();
-                setListView(1);
+                setListView(currentPageInt);
             }
             catch (Exception ex)
             {
@@ -466,7 +466,8 @@ namespace dentatsukun.Views
                         await DisplayAlert(AppResources.Update, AppResources.Success_to_update, "OK");
                         // After marking letters as read, the list reloads from page 1 so the reply
                         // marks and badges reflect the server state.
-                        setListView(1); ;
+                        currentPageInt = 1;
+                        setListView(currentPageInt);
                     }
                     else
                     {

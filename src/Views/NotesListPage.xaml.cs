@@ -55,8 +55,8 @@ namespace dentatsukun.Views
             try
             {
                 this.initApi();
-                // Every appearance fetches the notes again and binds the first ten.
-                setNotesListView(1);
+                // Every appearance fetches the notes again and binds the current page's ten.
+                setNotesListView(currentPageInt);
             }
             catch (Exception ex)
             {

@@ -1,5 +1,6 @@
 // Issue 6: reading the news, reading and answering a letter, marking all letters read, each as
 // the user does it on the phone against the in-process server with the README's sample data.
+// Issue 15: the news, letters and files lists keep their page number with the items they show.
 using System;
 using System.IO;
 using System.Linq;
@@ -129,6 +130,55 @@ namespace dentatsukun.Tests
             s.Screen = s.Phone.Back();
             Assert.DoesNotMatch(@"おたより\n\[\d+\]\* Label: \d+\n", s.Screen);
             Assert.Equal("3", config.currentAccount.badge_num);
+        }
+
+        [Fact]
+        public void EveryListShowsThePageNumberOfItsItemsAfterReturningMarkingReadAndNarrowing()
+        {
+            using var s = new AppSession();
+            for (int i = 0; i < 8; i++)
+            {
+                s.Store.Data.letters.Add(new Server.Letter { letter_id = "x" + i, title = "x" + i, body = "", modified = "2000-01-1" + i });
+                s.Store.Data.files.Add(new Server.FileItem { fid = "x" + i, jname = "x" + i, file_name = "list.txt", update = "2000-01-1" + i, purpose = "u1" });
+            }
+            void Shows(int page, int pages, string item)
+            {
+                Assert.Contains(AppResources.Pages + "：" + page + "／" + pages, s.Screen);
+                Assert.Contains(item, s.Screen);
+            }
+            void MarkAllRead()
+            {
+                s.Tap("Button", AppResources.Mark_Read);
+                s.Answer("OK");
+                s.Answer("OK");
+            }
+
+            s.Tap("Image", "news_icon_outline");
+            s.Tap("Label", AppResources.Next);
+            s.Tap("Label", "写真販売");
+            s.Screen = s.Phone.Back();
+            Shows(2, 2, "写真販売");
+
+            s.Screen = s.Phone.Back();
+            s.Tap("Label", "おたより");
+            s.Tap("Label", AppResources.Next);
+            s.Tap("Label", "x0");
+            s.Screen = s.Phone.Back();
+            Shows(2, 2, "x0");
+            MarkAllRead();
+            Shows(1, 2, "遠足のお知らせ");
+
+            s.Screen = s.Phone.Back();
+            s.Tap("Label", "資料");
+            s.Tap("Label", AppResources.Next);
+            s.Tap("Button", AppResources.Narrow_down);
+            s.Tap("Label", "献立");
+            Shows(1, 1, "今月の献立表");
+            MarkAllRead();
+            s.Tap("Label", AppResources.Next);
+            Shows(2, 2, "x0");
+            MarkAllRead();
+            Shows(1, 2, "園内の写真");
         }
     }
 }
