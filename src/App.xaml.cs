@@ -32,7 +32,7 @@ namespace dentatsukun
                         {
                             // The indexer throws KeyNotFoundException when the account's server
                             // address is missing; the catch below then reports it as a login error
-                            // and MainPage stays unset.
+                            // and still sets the first page.
                             if (config.serverDic2[config.currentAccount.server_address].lang != null && config.serverDic2[config.currentAccount.server_address].lang != "")
                             {
                                 string ln = config.serverDic2[config.currentAccount.server_address].lang;
@@ -101,6 +101,7 @@ namespace dentatsukun
                 LogMessage lm = new LogMessage();
 
                 lm.displayLoginError(error, "[ERR:App.App()]");
+                MainPage = new NavigationPage(config.accountList != null && config.accountList.Count() > 0 ? (Page)new HomePage() : new LoginPage());
             }
         }
 
@@ -112,13 +113,14 @@ namespace dentatsukun
        
         protected override void OnSleep()
         {
-            // Reapplied on sleep so a theme change made outside the app is picked up before the
-            // next resume.
+            // Reapplied on sleep and on resume, so a theme change made while the app was in the
+            // background shows when it comes back.
             ApplyTheme();
         }
 
         protected override void OnResume()
         {
+            ApplyTheme();
         }
 
         /// <summary>

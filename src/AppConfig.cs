@@ -279,10 +279,9 @@ namespace dentatsukun
                                     {
                                         // currentAccount is replaced by the list instance, so
                                         // later edits through either name affect the same object.
-                                        // The break ends the loop here, so later accounts get no
-                                        // default wallpaper or address fix-up.
+                                        // The loop goes on, so later accounts get their default
+                                        // wallpaper and address fix-up too.
                                         currentAccount = item;
-                                        break;
                                     }
                                 }
 

@@ -655,8 +655,8 @@ namespace dentatsukun.Models
                 set
                 {
                     // A comment longer than 30 characters is shown cut to 30 characters plus
-                    // "...". The full text stays in _comment.
-                    if (value.Length > 30)
+                    // "...". The full text stays in _comment; a file without a comment has null.
+                    if (value != null && value.Length > 30)
                     {
                         comment_cut = value.Substring(0, 30) + "...";
                     }
@@ -938,8 +938,8 @@ namespace dentatsukun.Models
                     string[] separatingStrings2 = { System.Environment.NewLine };
                     // Tags are stripped before taking the first line, so a body such as
                     // "<p>Hello</p>\nMore" previews as "Hello". Regex.Replace needs a non-null
-                    // value, so this runs before the empty check further down.
-                    var Body_firstLine = Regex.Replace(value, "<[^>]*>", string.Empty);
+                    // value, so a null body previews as empty.
+                    var Body_firstLine = Regex.Replace(value ?? "", "<[^>]*>", string.Empty);
                     Body_firstLine = Body_firstLine.Split(separatingStrings2, System.StringSplitOptions.None).FirstOrDefault();
 
                     Body_firstLine = Body_firstLine.Trim();
@@ -1261,17 +1261,21 @@ namespace dentatsukun.Models
                 set
                 {
                     // Tags are removed first. Newlines are removed only when the text is longer
-                    // than 20 characters, and it is then cut to 20 characters plus "...". A
-                    // shorter body keeps its line breaks.
-                    _body = Regex.Replace(value, "<[^>]*>", string.Empty);
+                    // than 20 characters, and what is then still longer than 20 is cut to 20
+                    // characters plus "...". A shorter body keeps its line breaks; a null body
+                    // shows as empty.
+                    _body = Regex.Replace(value ?? "", "<[^>]*>", string.Empty);
                     if (_body.Length > 20)
                     {
                         _body = _body.Replace(System.Environment.NewLine, "");
                         _body = _body.Replace("\r", "").Replace("\n", "");
 
-                        _body = _body.Substring(0
+                        if (_body.Length > 20)
+                        {
+                            _body = _body.Substring(0
     , 20);
-                        _body += "...";
+                            _body += "...";
+                        }
                     }
                     PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("body"));
                 }

@@ -104,7 +104,7 @@ namespace dentatsukun
         public const string		privacypolicyDate	= "2019年5月10日";
 
         // メール送信先
-        public const string     companyMailAddress  = "info@company.example ";
+        public const string     companyMailAddress  = "info@company.example";
 
         //logo画像のパス名
         public const string        logoImageStr        = "dentatsukun.img.logo.png";

@@ -1707,7 +1707,7 @@ namespace dentatsukun.Datas
         /**
         * ことばノート一覧取得GET
         * letter.jsで使用
-        * 戻り値: null
+        * 戻り値: FunctionDataResult
         */
         public FunctionDataResult getLetter()
         {
@@ -1727,9 +1727,7 @@ namespace dentatsukun.Datas
             {
                 throw new NullReferenceException("value is null: " + apiUrl);
             }
-            // The parsed result is not returned, so callers get null even after a successful
-            // parse. Empty and unparsable replies still throw as in the other methods.
-            return null;
+            return result;
         }
 
         /**

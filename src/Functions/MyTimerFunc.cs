@@ -7,10 +7,9 @@ namespace dentatsukun.Functions
     public class MyTimerFunc
     {
         /// <summary>
-        /// Static, so it is shared by all instances: Stop on any instance ends the timers started
-        /// from the current source.
+        /// One per instance, so Stop ends only the timers this instance started.
         /// </summary>
-        private static CancellationTokenSource _cancellationTokenSource;
+        private CancellationTokenSource _cancellationTokenSource;
         private readonly TimeSpan _timeSpan;
         private readonly Action _callback;
 

@@ -122,6 +122,7 @@ namespace dentatsukun.TemplatePage
 
         private async void OnAccountTapped(object sender, EventArgs e)
         {
+            if (isMenuTapped) return;
             try
             {
                 // Set before the push so the flag stays true while navigation is in progress.
@@ -131,6 +132,8 @@ namespace dentatsukun.TemplatePage
             }
             catch (Exception ex)
             {
+                // The push failed, so the button reacts again.
+                isMenuTapped = false;
                 // Logging and the alert happen only when the current account has a uid. Otherwise
                 // the exception is dropped and the tap does nothing.
                 if (config.currentAccount.uid != null)

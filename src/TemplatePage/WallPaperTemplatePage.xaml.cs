@@ -179,6 +179,7 @@ namespace dentatsukun.TemplatePage
 
         async void OnAccountTapped(object sender, EventArgs e)
         {
+            if (isMenuTapped) return;
             try
             {
                 // Set before the push so a footer tap made during the transition cannot start a
@@ -188,6 +189,8 @@ namespace dentatsukun.TemplatePage
             }
             catch (Exception ex)
             {
+                // The push failed, so the menus react again.
+                isMenuTapped = false;
                 // The failure is logged and the alert shown only when an account uid exists.
                 if (config.currentAccount.uid != null)
                 {
@@ -240,11 +243,11 @@ namespace dentatsukun.TemplatePage
         {
             if (!isMenuTapped)
             {
-                isMenuTapped = true;
-                // On the FAQ page itself no TroublePage is pushed, yet isMenuTapped is still set,
-                // so the other footer buttons stay inactive until OnAppearing runs.
+                // On the FAQ page itself no TroublePage is pushed, so isMenuTapped is set only
+                // for the push and the other footer buttons stay active.
                 if (PageTitle != "FAQ")
                 {
+                    isMenuTapped = true;
                     Image image = (Image)sender;
                     image.Opacity = 0.7;
                     await Navigation.PushAsync(new TroublePage());

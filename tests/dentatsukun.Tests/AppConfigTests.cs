@@ -18,15 +18,19 @@ namespace dentatsukun.Tests
             var second = new Account { server_address = "https://localhost:1", uid = "u0000002", user_name = "二郎" };
             config.accountList.Add(first);
             config.accountList.Add(second);
+            // An account of the old format after the current one: its address in server, no wallpaper.
+            config.accountList.Add(new Account { server = new Models.Server { server_address = "https://localhost:2" }, uid = "u0000003", user_name = "三郎" });
             config.currentAccount = new Account { server_address = "https://localhost:1", uid = "u0000002" };
             config.Save();
 
             TestPhone.ResetConfig();
             var loaded = AppConfig.getInstance();
 
-            Assert.Equal(new[] { "一郎", "二郎" }, loaded.accountList.Select(a => a.user_name));
+            Assert.Equal(new[] { "一郎", "二郎", "三郎" }, loaded.accountList.Select(a => a.user_name));
             Assert.Same(loaded.accountList[1], loaded.currentAccount);
             Assert.Equal("#c34e98", loaded.currentAccount.wallPaper.start_color);
+            Assert.Equal("https://localhost:2", loaded.accountList[2].server_address);
+            Assert.Equal("#c34e98", loaded.accountList[2].wallPaper.start_color);
         }
 
         [Fact]

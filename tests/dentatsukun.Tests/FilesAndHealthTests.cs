@@ -19,6 +19,7 @@ namespace dentatsukun.Tests
         public void FilesAreListedAndFilteredByPurpose()
         {
             using var s = new AppSession();
+            s.Store.Data.files.Single(f => f.fid == "f2").comment = null;
             var screen = s.Tap("Label", "資料");
 
             Assert.StartsWith("# ArchivePage", screen);

@@ -50,6 +50,22 @@ namespace dentatsukun.Tests
         }
 
         [Fact]
+        public void ItemsWithNoBodyOrABodyOfManyLineBreaksAreListed()
+        {
+            using var s = new AppSession();
+            s.Store.Data.notes.Single(n => n.note_id == "n1").body = null;
+            s.Store.Data.letters.Single(l => l.letter_id == "l2").body = "懇談会に\n\n\n\n\n\n\n\n\n\n\n\n\n\n\n\n出席されますか。";
+            s.Store.Data.letters.Single(l => l.letter_id == "l3").body = null;
+            s.Tap("Image", "news_icon_outline");
+            Assert.Contains("Label: 今月の予定", s.Screen);
+
+            s.Screen = s.Phone.Back();
+            s.Tap("Label", "おたより");
+            Assert.Contains("Label: 懇談会に出席されますか。\n", s.Screen);
+            Assert.Contains("Label: 参加したい行事", s.Screen);
+        }
+
+        [Fact]
         public void ReadALetterAndAnswerIt()
         {
             using var s = new AppSession();

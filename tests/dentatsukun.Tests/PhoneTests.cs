@@ -1,11 +1,12 @@
-// The app as the stand-in phone starts it (App.xaml.cs's choice of the first page) and its first
-// touch (LoginPage's Login button).
+// The app as the stand-in phone starts it (App.xaml.cs's choice of the first page, its theme again on
+// resume) and its first touch (LoginPage's Login button).
 using System;
 using System.IO;
 using dentatsukun.Models;
 using dentatsukun.Resx;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
+using Xamarin.Forms;
 using Xunit;
 
 namespace dentatsukun.Tests
@@ -40,10 +41,34 @@ namespace dentatsukun.Tests
 
                 Assert.StartsWith("# HomePage", screen);
                 Assert.Contains("テスト 一郎", screen);
+
+                // The account's server missing from the stored servers: the language fails, the first page stays.
+                config.serverDic2 = new() { ["https://localhost:1"] = new Models.Server { server_address = "https://localhost:1" } };
+                config.Save();
+                TestPhone.ResetConfig();
+                Assert.StartsWith("# HomePage", phone.Start());
             }
             finally
             {
                 server.DisposeAsync().AsTask().Wait();
+            }
+        }
+
+        [Fact]
+        public void AThemeChangedWhileInTheBackgroundShowsOnResume()
+        {
+            var phone = TestPhone.Fresh();
+            phone.Start();
+            phone.Sleep();
+            Environment.SetEnvironmentVariable("PHONE_THEME", "Dark");
+            try
+            {
+                phone.Resume();
+                Assert.IsType<Resources.DarkTheme>(Application.Current.Resources);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PHONE_THEME", null);
             }
         }
 
