@@ -294,6 +294,7 @@ namespace dentatsukun.Views
 
         private async void OnHeaderLogo_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 // Ignores taps while another header navigation runs; finally clears the flag even
@@ -315,6 +316,7 @@ namespace dentatsukun.Views
 
         private async void OnHomeIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!this.isMenuTapped)
@@ -334,6 +336,7 @@ namespace dentatsukun.Views
 
         private async void OnBackIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 // Same double-tap guard as the other header handlers; PopAsync goes back one page
@@ -355,6 +358,7 @@ namespace dentatsukun.Views
 
         private async void OnNewsIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!this.isMenuTapped)
@@ -375,6 +379,7 @@ namespace dentatsukun.Views
 
         private async void OnFaqIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!this.isMenuTapped)
@@ -393,6 +398,7 @@ namespace dentatsukun.Views
 
         private async void OnSettingIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!this.isMenuTapped)

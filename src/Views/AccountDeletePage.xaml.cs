@@ -244,6 +244,7 @@ namespace dentatsukun.Views
         }
         private async void OnHeaderLogo_Tapped(Object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 // This flag ignores repeated taps while a navigation is running, so the same page
@@ -262,6 +263,7 @@ namespace dentatsukun.Views
         }
         private async void OnHomeIcon_Tapped(Object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (isMenuTapped == false)
@@ -278,6 +280,7 @@ namespace dentatsukun.Views
 
         private async void OnBackIcon_Tapped(Object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (isMenuTapped == false)
@@ -293,6 +296,7 @@ namespace dentatsukun.Views
         }
         private async void OnNewsIcon_Tapped(Object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (isMenuTapped == false)
@@ -308,6 +312,7 @@ namespace dentatsukun.Views
         }
         private async void OnFaqIcon_Tapped(Object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (isMenuTapped == false)
@@ -323,6 +328,7 @@ namespace dentatsukun.Views
         }
         private async void OnSettingIcon_Tapped(Object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (isMenuTapped == false)

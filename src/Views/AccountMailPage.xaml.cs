@@ -487,6 +487,7 @@ namespace dentatsukun.Views
         /// </summary>
         async void OnHeaderLogo_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -502,6 +503,7 @@ namespace dentatsukun.Views
         }
         async void OnHomeIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -518,6 +520,7 @@ namespace dentatsukun.Views
         }
         async void OnBackIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -533,6 +536,7 @@ namespace dentatsukun.Views
         }
         async void OnNewsIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -548,6 +552,7 @@ namespace dentatsukun.Views
         }
         async void OnFaqIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -563,6 +568,7 @@ namespace dentatsukun.Views
         }
         async void OnSettingIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)

@@ -230,6 +230,7 @@ namespace dentatsukun.Views
 
         private async void OnHeaderLogo_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 // isMenuTapped is shared by all header icons, so a second tap on any icon is
@@ -251,6 +252,7 @@ namespace dentatsukun.Views
 
         private async void OnHomeIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -268,6 +270,7 @@ namespace dentatsukun.Views
 
         private async void OnBackIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -285,6 +288,7 @@ namespace dentatsukun.Views
 
         private async void OnNewsIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -302,6 +306,7 @@ namespace dentatsukun.Views
 
         private async void OnFaqIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -319,6 +324,7 @@ namespace dentatsukun.Views
 
         private async void OnSettingIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)

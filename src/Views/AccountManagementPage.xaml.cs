@@ -156,6 +156,7 @@ namespace dentatsukun.Views
 
         private async void OnHeaderLogo_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 // Skips navigation if another header tap already set the flag.
@@ -173,6 +174,7 @@ namespace dentatsukun.Views
 
         private async void OnBackIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (true != isMenuTapped)
@@ -189,6 +191,7 @@ namespace dentatsukun.Views
 
         private async void OnNewsIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (true != isMenuTapped)
@@ -205,6 +208,7 @@ namespace dentatsukun.Views
 
         private async void OnFaqIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (true != isMenuTapped)
@@ -221,6 +225,7 @@ namespace dentatsukun.Views
 
         private async void OnSettingIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (true != isMenuTapped)

@@ -152,6 +152,7 @@ namespace dentatsukun.Views
         // メニュー関連
         async void OnHeaderLogo_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 // Re-entry guard: a second tap while navigation is awaited is ignored, so the same
@@ -172,6 +173,7 @@ namespace dentatsukun.Views
 
         async void OnHomeIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -188,6 +190,7 @@ namespace dentatsukun.Views
 
         async void OnBackIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -203,6 +206,7 @@ namespace dentatsukun.Views
         }
         async void OnNewsIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -218,6 +222,7 @@ namespace dentatsukun.Views
         }
         async void OnFaqIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -233,6 +238,7 @@ namespace dentatsukun.Views
         }
         async void OnSettingIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)

@@ -489,6 +489,7 @@ namespace dentatsukun.Views
 		/// </summary>
 		private async void OnHeaderLogo_Tapped(object sender)
 		{
+			if (isMenuTapped) return;
 			try
 			{
 				if (!isMenuTapped)
@@ -504,6 +505,7 @@ namespace dentatsukun.Views
 		}
 		private async void OnHomeIcon_Tapped(object sender)
 		{
+			if (isMenuTapped) return;
 			try
 			{
 				if (!isMenuTapped)
@@ -519,6 +521,7 @@ namespace dentatsukun.Views
 		}
 		private async void OnBackIcon_Tapped(object sender)
 		{
+			if (isMenuTapped) return;
 			try
 			{
 				if (!isMenuTapped)
@@ -534,6 +537,7 @@ namespace dentatsukun.Views
 		}
 		private async void OnNewsIcon_Tapped(object sender)
 		{
+			if (isMenuTapped) return;
 			try
 			{
 				if (!isMenuTapped)
@@ -549,6 +553,7 @@ namespace dentatsukun.Views
 		}
 		private async void OnFaqIcon_Tapped(object sender)
 		{
+			if (isMenuTapped) return;
 			try
 			{
 				if (!isMenuTapped)
@@ -564,6 +569,7 @@ namespace dentatsukun.Views
 		}
 		private async void OnSettingIcon_Tapped(object sender)
 		{
+			if (isMenuTapped) return;
 			try
 			{
 				if (!isMenuTapped)

@@ -210,6 +210,7 @@ namespace dentatsukun.Views
 
         private async void OnHeaderLogo_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 // isMenuTapped drops taps that arrive while a header navigation is still awaiting.
@@ -227,6 +228,7 @@ namespace dentatsukun.Views
         }
         private async void OnHomeIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -242,6 +244,7 @@ namespace dentatsukun.Views
         }
         private async void OnBackIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -257,6 +260,7 @@ namespace dentatsukun.Views
         }
         private async void OnNewsIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -272,6 +276,7 @@ namespace dentatsukun.Views
         }
         private async void OnFaqIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -287,6 +292,7 @@ namespace dentatsukun.Views
         }
         private async void OnSettingIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)

@@ -164,6 +164,7 @@ namespace dentatsukun.Views
         //------------------------------------------
         private async void OnHeaderLogo_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 // isMenuTapped ignores further header taps while a navigation is awaited, so
@@ -177,7 +178,7 @@ namespace dentatsukun.Views
             }
             finally
             {
-                // This also runs for a tap that was ignored, which can clear the flag while
+                // An ignored tap returns before the try, so it cannot clear the flag while
                 // another navigation is still in flight.
                 isMenuTapped = false;
             }
@@ -187,6 +188,7 @@ namespace dentatsukun.Views
         //------------------------------------------
         private async void OnHomeIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -205,6 +207,7 @@ namespace dentatsukun.Views
         //------------------------------------------
         private async void OnBackIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -225,6 +228,7 @@ namespace dentatsukun.Views
         // お知らせアイコン処理
         private async void OnNewsIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -244,6 +248,7 @@ namespace dentatsukun.Views
         // FAQアイコン処理
         private async void OnFaqIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -262,6 +267,7 @@ namespace dentatsukun.Views
         // 設定アイコン処理
         private async void OnSettingIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)

@@ -192,6 +192,7 @@ namespace dentatsukun.Views
         /// </summary>
         private async void OnHeaderLogo_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -211,6 +212,7 @@ namespace dentatsukun.Views
         /// </summary>
         private async void OnHomeIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -227,6 +229,7 @@ namespace dentatsukun.Views
 
         private async void OnBackIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -243,6 +246,7 @@ namespace dentatsukun.Views
 
         private async void OnNewsIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -259,6 +263,7 @@ namespace dentatsukun.Views
 
         private async void OnFaqIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -275,6 +280,7 @@ namespace dentatsukun.Views
 
         private async void OnSettingIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
