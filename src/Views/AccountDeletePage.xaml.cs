@@ -43,12 +43,14 @@ namespace dentatsukun.Views
             try
             {
                 // The client is looked up by server and uid. Logout is attempted only when it
-                // already holds a CSRF token, and null is returned otherwise.
+                // already holds a CSRF token; otherwise the offline alert is shown and null is
+                // returned.
                 ApiClient client = ApiClient.GetInstance(serverAddress, uid);
                 if (client.existCsrfToken)
                 {
                     return client.logout();
                 }
+                this.DisplayAlert(AppResources.Internet_Offline, AppResources.Check_signal_status, "OK");
                 return null;
             }
             catch (Exception ex)
@@ -59,7 +61,7 @@ namespace dentatsukun.Views
                 {
                     this.DisplayAlert(AppResources.Internet_Offline, AppResources.Check_signal_status, "OK");
                 }
-                // Every failure path returns null, and the caller reads result.Type directly.
+                // Every failure path returns null, and the caller then stops with nothing deleted.
                 return null;
             }
         }
@@ -91,6 +93,10 @@ namespace dentatsukun.Views
                                 else
                                 {
                                     var result = this.isLogout(account.server_address, account.uid, config.serverDic2[account.server_address].auth_token);
+                                    if (result == null)
+                                    {
+                                        return;
+                                    }
                                     if (result.Type == "fail")
                                     {
                                         await this.DisplayAlert(AppResources.Failed_to_delete, result.Message, "OK");
@@ -107,20 +113,20 @@ namespace dentatsukun.Views
                                         config.accountList.Remove(_account);
 
                                         // This looks for a remaining account on the same server as
-                                        // the current account. The server entries are dropped only
+                                        // the deleted account. The server entries are dropped only
                                         // when none is left.
                                         Boolean exists = false;
                                         foreach(var updateAccount in config.accountList)
                                         {
-                                            if(updateAccount.server_address == config.currentAccount.server_address)
+                                            if(updateAccount.server_address == account.server_address)
                                             {
                                                 exists = true;
                                             }
                                         }
                                         if(!exists)
                                         {
-                                            config.serverBadgeDic.Remove(config.currentAccount.server_address.Replace("https://",""));
-                                            config.serverDic2.Remove(config.currentAccount.server_address);
+                                            config.serverBadgeDic.Remove(account.server_address.Replace("https://",""));
+                                            config.serverDic2.Remove(account.server_address);
                                         }
 
                                         // The list is saved before any navigation, so the removal

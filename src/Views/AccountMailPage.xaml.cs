@@ -121,9 +121,10 @@ namespace dentatsukun.Views
                     // for the language decides the picker contents.
                     foreach (KeyValuePair<string, OptionItems> kvp in selectionData)
                     {
-                        // For a language other than ja, en or pt, selectionDic is left as it was.
-                        // On the first entry that is the empty dictionary from above, which shows
-                        // the stack with an empty picker.
+                        // The Japanese labels stand in when the entry has none for the server's
+                        // language (tl has none at all).
+                        if (kvp.Value.ja != null)
+                            selectionDic = kvp.Value.ja;
                         switch (config.serverDic2[account.server_address].lang)
                         {
                             case "ja":
@@ -259,7 +260,7 @@ namespace dentatsukun.Views
                     }
                     else
                     {
-                        DisplayAlert(AppResources.No_data, result.Message, "OK");
+                        DisplayAlert(AppResources.No_data, AppResources.Unable_to_connect_to_server, "OK");
                         return null;
                     }
                 }

@@ -113,11 +113,12 @@ namespace dentatsukun.Views
                         accountList.Add(account);
                     }
                     listView.ItemsSource = accountList;
+                    noDataLabel.IsVisible = false;
                 }
                 else
                 {
-                    // The label is only ever turned on here; an empty list keeps any earlier
-                    // ItemsSource.
+                    // An empty list drops the rows shown before, and the label says so.
+                    listView.ItemsSource = null;
                     noDataLabel.IsVisible = true;
                 }
             }

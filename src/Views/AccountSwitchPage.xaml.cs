@@ -190,9 +190,8 @@ namespace dentatsukun.Views
                                         {
                                             // Each non-empty label is parsed as an integer and
                                             // added up. For example, labels "2", "", "5" give a
-                                            // badge total of 7. A null label reaches int.Parse and
-                                            // throws, which ends the whole list build.
-                                            if (allow_function.label != "")
+                                            // badge total of 7. A null label counts as none.
+                                            if (allow_function.label != "" && allow_function.label != null)
                                                 badge_total += int.Parse(allow_function.label);
                                         }
                                     }
@@ -216,9 +215,9 @@ namespace dentatsukun.Views
                                         isDisplayedOfflineAlert = true;
                                     }
                                 }
-                                // This return skips the ItemsSource assignment, so a failure on
-                                // any account leaves the list showing its previous contents.
-                                return;
+                                // Only the account that failed is left out; the others are
+                                // still listed.
+                                continue;
                             }
                         }
                     }

@@ -107,7 +107,8 @@ namespace dentatsukun.Views
 				start *= 10;
 				int i = 0;
 
-				Files = getFilesListData(type);
+				// A failed fetch (null) counts as an empty list, so no old rows stay behind.
+				Files = getFilesListData(type) ?? new ObservableCollection<FilesData>();
 
 				// Each row gets 150 units of height. Lists over ten items are capped at ten rows
 				// (1500), matching the page size.

@@ -89,7 +89,8 @@ namespace dentatsukun.Views
             // Each OnAppearing reloads the list, so it is cleared first to avoid showing the rows
             // twice.
             observableCollection.Clear();
-            foreach (KeyValuePair<string, OptionItems> data in getSelectOptionsData())
+            // A failed fetch (null) leaves the list empty.
+            foreach (KeyValuePair<string, OptionItems> data in getSelectOptionsData() ?? new Dictionary<string, OptionItems>())
             {
                 // cmdDic is declared outside the loop. If the account language is not ja, en or
                 // pt, or the entry has no dictionary for that language, cmdDic keeps the previous
@@ -174,6 +175,7 @@ namespace dentatsukun.Views
                         config.selectedPurposeStr = kvp.Key;
                         config.Save();
                         await Navigation.PopAsync();
+                        break;
                     }
                 }
             }

@@ -227,8 +227,9 @@ namespace dentatsukun.Views
                 foreach (KeyValuePair<string, Models.OptionItems> option in optionsData)
                 {
                     // The server's language picks which label set is shown. If the language is
-                    // none of these, or the matching set is null, the labels from the previous
-                    // option are reused.
+                    // none of these (tl), or the matching set is null, the option's own Japanese
+                    // labels are shown.
+                    selecetions = option.Value.ja ?? new Dictionary<string, string>();
                     switch (config.serverDic2[config.currentAccount.server_address].lang)
                     {
                         case "ja":

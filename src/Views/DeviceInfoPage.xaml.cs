@@ -87,8 +87,8 @@ namespace dentatsukun.Views
                 var last_update = config.serverDic2[accountData.server_address].last_password_change;
                 passwordUpdateTime.Text = config.serverDic2[accountData.server_address].last_password_change.ToString();
                 // A time of 0:00:00 is shown as dashes, so a date with no time part does not
-                // display. This depends on the current culture's time format.
-                if (config.serverDic2[accountData.server_address].last_password_change.ToString().Contains("0:00:00"))
+                // display.
+                if (config.serverDic2[accountData.server_address].last_password_change.TimeOfDay == TimeSpan.Zero)
                 {
                     passwordUpdateTime.Text = "-------";
                 }
@@ -153,9 +153,10 @@ namespace dentatsukun.Views
                                 {
                                     if (pResult.Type == "success")
                                     {
-                                        // This reassigns the local parameter only, so accountData
-                                        // keeps its old counts after this retry.
-                                        account = pResult.user_info;
+                                        // The counts are copied into accountData, as on the first
+                                        // call's success.
+                                        accountData.device_count = pResult.user_info.device_count;
+                                        accountData.max_device_count = pResult.user_info.max_device_count;
                                         // The shared current account is replaced only when the uid
                                         // matches. config is saved in every success case.
                                         if (config.currentAccount.uid == account.uid)

@@ -83,6 +83,22 @@ namespace dentatsukun.Tests
         }
 
         [Fact]
+        public void ContactDetailsInTagalogOfferTheJapaneseRelations()
+        {
+            using var s = new AppSession();
+            Open(s, Hanako, AppResources.Language);
+            s.TapExactly("Label", "タガログ語");
+            s.Answer("OK");
+            s.Store.FindAccount("u1234567").relation = "";
+            s.Screen = s.Phone.Back();
+            s.Tap("Label", AppResources.Account_setting);
+            s.Screen = s.Phone.Pick(TestPhone.Find(s.Screen, "Picker", ""), "父");
+            s.Tap("Button", AppResources.Update);
+            Assert.Contains(Alert(AppResources.Update, AppResources.Updated_account), s.Screen);
+            Assert.Equal("r1", s.Store.FindAccount("u1234567").relation);
+        }
+
+        [Fact]
         public void TheChosenLanguageIsUsedByLaterPagesAndAfterARestart()
         {
             using var s = new AppSession();
@@ -248,6 +264,39 @@ namespace dentatsukun.Tests
             Assert.Empty(Stored().accountList);
             Assert.Empty(AppConfig.getInstance().serverDic2);
             Assert.StartsWith("# LoginPage", s.Restart());
+        }
+
+        [Fact]
+        public void DeletingDropsTheDeletedAccountsServerAndNeedsTheServer()
+        {
+            using var s = new AppSession();
+            // The same server under another address is another server to the app.
+            var other = s.Store.BaseAddress.Replace("localhost", "127.0.0.1");
+            s.Tap("Image", "setting_icon");
+            s.Tap("Label", AppResources.Login);
+            s.Tap("Button", AppResources.Login);
+            s.Type("Entry", "QR code", "{\"access_regserver\":{\"server_address\":\"" + other + "\",\"uid\":\"u7654321\",\"did\":\"\"}}");
+            s.Type("Entry", AppResources.Input_Initial_Password, "5678");
+            s.Screen = s.Phone.Pick(TestPhone.Find(s.Screen, "Picker", ""), "父");
+            s.Tap("Button", AppResources.Regist);
+
+            Open(s, Hanako, AppResources.Delete_account);
+            s.Tap("Button", AppResources.Delete);
+            s.Answer("OK");
+            s.Answer("OK");
+            s.Answer("OK");
+            Assert.Equal(new[] { other }, Stored().serverDic2.Keys);
+
+            s.TapExactly("Label", Taro);
+            s.Tap("Label", AppResources.Delete_account);
+            s.Server.DisposeAsync().AsTask().Wait();
+            s.Tap("Button", AppResources.Delete);
+            s.Answer("OK");
+            s.Answer("OK");
+            Assert.Single(s.Screen.Split("--- Alert: " + AppResources.Internet_Offline).Skip(1));
+            s.Answer("OK");
+            Assert.StartsWith("# AccountDeletePage", s.Screen);
+            Assert.Single(Stored().accountList);
         }
     }
 }

@@ -107,6 +107,19 @@ namespace dentatsukun.Tests
         }
 
         [Fact]
+        public void InTagalogEachPickerOffersItsOwnJapaneseChoices()
+        {
+            using var s = new AppSession();
+            AppConfig.getInstance().serverDic2[s.Store.BaseAddress].lang = "tl";
+            var day = Day(s, false);
+            Report(s, day, "欠席", "体調不良");
+            Assert.Contains("（送迎） = (none)  {0: バスに乗る | 1: バスに乗らない}", s.Screen);
+            Assert.Contains(AppResources.Submitted_attendance_data, s.Screen);
+            var sent = Assert.Single(s.Store.Data.attendance);
+            Assert.Equal(("a2", "e2"), (sent.attendance, sent.reason));
+        }
+
+        [Fact]
         public void WithdrawingAReportAsksThenDeletesItItsMarkAndItsSavedDate()
         {
             using var s = new AppSession();

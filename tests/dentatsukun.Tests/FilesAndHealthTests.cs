@@ -56,6 +56,24 @@ namespace dentatsukun.Tests
         }
 
         [Fact]
+        public void AFailedFetchLeavesNoOldRowsAndNoErrorBehind()
+        {
+            using var s = new AppSession();
+            s.Tap("Label", "資料");
+            s.Store.Data.select_options.Remove("archive");
+            s.Tap("Button", AppResources.Narrow_down);
+            Assert.DoesNotContain(s.Store.Data.logs, log => log.detail.Contains("ArchivePurposePage.OnAppearing"));
+            s.Tap("Button", AppResources.Cancel);
+
+            s.Store.Data.registrations.Clear();
+            s.Tap("Button", AppResources.Show_all);
+            Assert.Contains(AppResources.Cant_display_list, s.Screen);
+            s.Answer("OK");
+            Assert.DoesNotContain("園内の写真", s.Screen);
+            Assert.Contains("Label: " + AppResources.No_data, s.Screen);
+        }
+
+        [Fact]
         public void AFileIsShownOpenedSharedAndPagedThrough()
         {
             using var s = new AppSession();
