@@ -121,9 +121,10 @@ namespace dentatsukun.Views
                     // for the language decides the picker contents.
                     foreach (KeyValuePair<string, OptionItems> kvp in selectionData)
                     {
-                        // For a language other than ja, en or pt, selectionDic is left as it was.
-                        // On the first entry that is the empty dictionary from above, which shows
-                        // the stack with an empty picker.
+                        // The Japanese labels stand in when the entry has none for the server's
+                        // language (tl has none at all).
+                        if (kvp.Value.ja != null)
+                            selectionDic = kvp.Value.ja;
                         switch (config.serverDic2[account.server_address].lang)
                         {
                             case "ja":
@@ -259,7 +260,7 @@ namespace dentatsukun.Views
                     }
                     else
                     {
-                        DisplayAlert(AppResources.No_data, result.Message, "OK");
+                        DisplayAlert(AppResources.No_data, AppResources.Unable_to_connect_to_server, "OK");
                         return null;
                     }
                 }
@@ -487,6 +488,7 @@ namespace dentatsukun.Views
         /// </summary>
         async void OnHeaderLogo_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -502,6 +504,7 @@ namespace dentatsukun.Views
         }
         async void OnHomeIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -518,6 +521,7 @@ namespace dentatsukun.Views
         }
         async void OnBackIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -533,6 +537,7 @@ namespace dentatsukun.Views
         }
         async void OnNewsIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -548,6 +553,7 @@ namespace dentatsukun.Views
         }
         async void OnFaqIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -563,6 +569,7 @@ namespace dentatsukun.Views
         }
         async void OnSettingIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)

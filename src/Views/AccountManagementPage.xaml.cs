@@ -113,11 +113,12 @@ namespace dentatsukun.Views
                         accountList.Add(account);
                     }
                     listView.ItemsSource = accountList;
+                    noDataLabel.IsVisible = false;
                 }
                 else
                 {
-                    // The label is only ever turned on here; an empty list keeps any earlier
-                    // ItemsSource.
+                    // An empty list drops the rows shown before, and the label says so.
+                    listView.ItemsSource = null;
                     noDataLabel.IsVisible = true;
                 }
             }
@@ -156,6 +157,7 @@ namespace dentatsukun.Views
 
         private async void OnHeaderLogo_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 // Skips navigation if another header tap already set the flag.
@@ -173,6 +175,7 @@ namespace dentatsukun.Views
 
         private async void OnBackIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (true != isMenuTapped)
@@ -189,6 +192,7 @@ namespace dentatsukun.Views
 
         private async void OnNewsIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (true != isMenuTapped)
@@ -205,6 +209,7 @@ namespace dentatsukun.Views
 
         private async void OnFaqIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (true != isMenuTapped)
@@ -221,6 +226,7 @@ namespace dentatsukun.Views
 
         private async void OnSettingIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (true != isMenuTapped)

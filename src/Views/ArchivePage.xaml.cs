@@ -107,7 +107,8 @@ namespace dentatsukun.Views
 				start *= 10;
 				int i = 0;
 
-				Files = getFilesListData(type);
+				// A failed fetch (null) counts as an empty list, so no old rows stay behind.
+				Files = getFilesListData(type) ?? new ObservableCollection<FilesData>();
 
 				// Each row gets 150 units of height. Lists over ten items are capped at ten rows
 				// (1500), matching the page size.
@@ -489,6 +490,7 @@ namespace dentatsukun.Views
 		/// </summary>
 		private async void OnHeaderLogo_Tapped(object sender)
 		{
+			if (isMenuTapped) return;
 			try
 			{
 				if (!isMenuTapped)
@@ -504,6 +506,7 @@ namespace dentatsukun.Views
 		}
 		private async void OnHomeIcon_Tapped(object sender)
 		{
+			if (isMenuTapped) return;
 			try
 			{
 				if (!isMenuTapped)
@@ -519,6 +522,7 @@ namespace dentatsukun.Views
 		}
 		private async void OnBackIcon_Tapped(object sender)
 		{
+			if (isMenuTapped) return;
 			try
 			{
 				if (!isMenuTapped)
@@ -534,6 +538,7 @@ namespace dentatsukun.Views
 		}
 		private async void OnNewsIcon_Tapped(object sender)
 		{
+			if (isMenuTapped) return;
 			try
 			{
 				if (!isMenuTapped)
@@ -549,6 +554,7 @@ namespace dentatsukun.Views
 		}
 		private async void OnFaqIcon_Tapped(object sender)
 		{
+			if (isMenuTapped) return;
 			try
 			{
 				if (!isMenuTapped)
@@ -564,6 +570,7 @@ namespace dentatsukun.Views
 		}
 		private async void OnSettingIcon_Tapped(object sender)
 		{
+			if (isMenuTapped) return;
 			try
 			{
 				if (!isMenuTapped)

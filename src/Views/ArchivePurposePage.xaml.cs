@@ -89,7 +89,8 @@ namespace dentatsukun.Views
             // Each OnAppearing reloads the list, so it is cleared first to avoid showing the rows
             // twice.
             observableCollection.Clear();
-            foreach (KeyValuePair<string, OptionItems> data in getSelectOptionsData())
+            // A failed fetch (null) leaves the list empty.
+            foreach (KeyValuePair<string, OptionItems> data in getSelectOptionsData() ?? new Dictionary<string, OptionItems>())
             {
                 // cmdDic is declared outside the loop. If the account language is not ja, en or
                 // pt, or the entry has no dictionary for that language, cmdDic keeps the previous
@@ -174,6 +175,7 @@ namespace dentatsukun.Views
                         config.selectedPurposeStr = kvp.Key;
                         config.Save();
                         await Navigation.PopAsync();
+                        break;
                     }
                 }
             }
@@ -210,6 +212,7 @@ namespace dentatsukun.Views
 
         private async void OnHeaderLogo_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 // isMenuTapped drops taps that arrive while a header navigation is still awaiting.
@@ -227,6 +230,7 @@ namespace dentatsukun.Views
         }
         private async void OnHomeIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -242,6 +246,7 @@ namespace dentatsukun.Views
         }
         private async void OnBackIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -257,6 +262,7 @@ namespace dentatsukun.Views
         }
         private async void OnNewsIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -272,6 +278,7 @@ namespace dentatsukun.Views
         }
         private async void OnFaqIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -287,6 +294,7 @@ namespace dentatsukun.Views
         }
         private async void OnSettingIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)

@@ -87,8 +87,8 @@ namespace dentatsukun.Views
                 var last_update = config.serverDic2[accountData.server_address].last_password_change;
                 passwordUpdateTime.Text = config.serverDic2[accountData.server_address].last_password_change.ToString();
                 // A time of 0:00:00 is shown as dashes, so a date with no time part does not
-                // display. This depends on the current culture's time format.
-                if (config.serverDic2[accountData.server_address].last_password_change.ToString().Contains("0:00:00"))
+                // display.
+                if (config.serverDic2[accountData.server_address].last_password_change.TimeOfDay == TimeSpan.Zero)
                 {
                     passwordUpdateTime.Text = "-------";
                 }
@@ -153,9 +153,10 @@ namespace dentatsukun.Views
                                 {
                                     if (pResult.Type == "success")
                                     {
-                                        // This reassigns the local parameter only, so accountData
-                                        // keeps its old counts after this retry.
-                                        account = pResult.user_info;
+                                        // The counts are copied into accountData, as on the first
+                                        // call's success.
+                                        accountData.device_count = pResult.user_info.device_count;
+                                        accountData.max_device_count = pResult.user_info.max_device_count;
                                         // The shared current account is replaced only when the uid
                                         // matches. config is saved in every success case.
                                         if (config.currentAccount.uid == account.uid)
@@ -192,6 +193,7 @@ namespace dentatsukun.Views
         /// </summary>
         private async void OnHeaderLogo_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -211,6 +213,7 @@ namespace dentatsukun.Views
         /// </summary>
         private async void OnHomeIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -227,6 +230,7 @@ namespace dentatsukun.Views
 
         private async void OnBackIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -243,6 +247,7 @@ namespace dentatsukun.Views
 
         private async void OnNewsIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -259,6 +264,7 @@ namespace dentatsukun.Views
 
         private async void OnFaqIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -275,6 +281,7 @@ namespace dentatsukun.Views
 
         private async void OnSettingIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
