@@ -159,7 +159,7 @@ namespace dentatsukun.Views
                             noDataLabel.IsVisible = false;
                             ld = Result.letter;
                             rd = Result.replies;
-                            currentLetterId = ld.letter_id;
+                            this.currentLetterId = ld.letter_id;
                         }
                         else
                         {

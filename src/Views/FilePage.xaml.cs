@@ -301,16 +301,18 @@ namespace dentatsukun.Views
                     // returns null.
                     if (DateTime.Parse(fileData.update.Replace("更新", "")) > System.IO.File.GetCreationTime(fileDir))
                     {
-                        // If getFileByte returns null here, the old file has already been deleted
-                        // and WriteAllBytes throws. The catch then shows the message and returns
-                        // null.
+                        // If getFileByte returns null here, the cached copy is kept and its path
+                        // returned.
                         file_byte = getFileByte();
                         // The file is deleted before it is written, so that SetCreationTime below
                         // starts from a fresh file. The creation time then records when the file
                         // was downloaded, not when it was first made.
-                        System.IO.File.Delete(fileDir);
-                        System.IO.File.WriteAllBytes(fileDir, file_byte);
-                        System.IO.File.SetCreationTime(fileDir, System.DateTime.Now);
+                        if (file_byte != null)
+                        {
+                            System.IO.File.Delete(fileDir);
+                            System.IO.File.WriteAllBytes(fileDir, file_byte);
+                            System.IO.File.SetCreationTime(fileDir, System.DateTime.Now);
+                        }
                     }
                 }
                 else
@@ -322,10 +324,12 @@ namespace dentatsukun.Views
                         System.IO.File.WriteAllBytes(fileDir, file_byte);
                         System.IO.File.SetCreationTime(fileDir, System.DateTime.Now);
                     }
+                    else
+                    {
+                        // Nothing was fetched or written, so there is no file to hand on.
+                        return null;
+                    }
                 }
-                // On the first-download path, the path is returned even when no bytes were fetched
-                // and nothing was written. A caller may therefore get a path to a file that does
-                // not exist.
                 return fileDir;
             }
             catch (Exception e)

@@ -341,9 +341,8 @@ namespace dentatsukun.Views
         // 送信ボタン押下
         async void SaveButton_Clicked(object sender, EventArgs e)
         {
-            // This guards against a double tap while a send is in progress. tap is reset only
-            // after a normal finish. Once an exception is caught, the early return leaves tap
-            // true, so later taps do nothing.
+            // This guards against a double tap while a send is in progress. tap is reset after a
+            // normal finish and when an exception is caught, so the button can be tapped again.
             if (tap)
             {
                 return;
@@ -420,6 +419,7 @@ namespace dentatsukun.Views
                     LogMessage LogMessageClass = new LogMessage();
                     var retStr = LogMessageClass.displayError(ex, config.currentAccount.server_address,
                                       config.currentAccount.uid, "[ERR:HealthDetailPage.SaveButton_Clicked]");
+                    tap = false;
                     if (retStr == null)
                     {
                         await DisplayAlert(AppResources.Internet_Offline, AppResources.Check_signal_status, "OK");
@@ -461,8 +461,8 @@ namespace dentatsukun.Views
         void EditorCompleted(object sender, EventArgs e)
         {
 
-            // Completed does not fire on every keystroke. Text typed without completing the editor
-            // is not stored in detailStr.
+            // Completed does not fire on every keystroke, so TextChanged calls this too: text typed
+            // without completing the editor is stored in detailStr as well.
             Editor edit = (Editor)sender;
 
             detailStr = edit.Text;

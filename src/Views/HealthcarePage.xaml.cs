@@ -76,7 +76,7 @@ namespace dentatsukun.Views
         {
             try
             {
-                ObservableCollection<HealthRegisteredData> healthDatas = getRegisteredData();
+                ObservableCollection<HealthRegisteredData> healthDatas = getRegisteredData() ?? new ObservableCollection<HealthRegisteredData>();
 
                 //データ次第でリストの内容を変更する
                 ObservableCollection<HealthRegisteredData> newHealthDatas = new ObservableCollection<HealthRegisteredData>();
@@ -399,6 +399,7 @@ namespace dentatsukun.Views
         #region Header icons tapped methods
         private async void OnHeaderLogo_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 // isMenuTapped stops repeated header taps from pushing or popping the page twice
@@ -417,6 +418,7 @@ namespace dentatsukun.Views
         }
         private async void OnHomeIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -433,6 +435,7 @@ namespace dentatsukun.Views
 
         private async void OnBackIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -450,6 +453,7 @@ namespace dentatsukun.Views
 
         private async void OnNewsIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -466,6 +470,7 @@ namespace dentatsukun.Views
 
         private async void OnFaqIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -482,6 +487,7 @@ namespace dentatsukun.Views
 
         private async void OnSettingIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)

@@ -1261,8 +1261,9 @@ namespace dentatsukun.Views
                     config.funcParams.Add("color", menu.color);
                     config.Save();
                     isMenuTapped = false;
-                    // Codes not listed here push no page. The flag is still set afterwards, which
-                    // keeps further taps blocked until the page reappears.
+                    // Codes not listed here push no page and return with the flag cleared, so
+                    // further taps still work; after a push the flag stays set until the page
+                    // reappears.
                     switch (menu.code)
                     {
                         case "func_attendance":
@@ -1313,6 +1314,8 @@ namespace dentatsukun.Views
                             isMenuTapped = true;
                             await Navigation.PushAsync(new HealthcarePage());
                             break;
+                        default:
+                            return;
                     }
                     isMenuTapped = true;
                 }

@@ -298,7 +298,7 @@ namespace dentatsukun.Views
                     else
                     {
                         // result is null in this branch.
-                        DisplayAlert(Resx.AppResources.No_data, result.Message, "OK");
+                        DisplayAlert(Resx.AppResources.No_data, Resx.AppResources.Unable_to_connect_to_server, "OK");
                         return null;
                     }
                 }

@@ -111,7 +111,7 @@ namespace dentatsukun.Views
         {
             try
             {
-                recentsList = getRecents();
+                setListView(currentPageInt);
             }
             catch (Exception ex)
             {
@@ -273,7 +273,7 @@ namespace dentatsukun.Views
 
                 int i = 0;
 
-                ObservableCollection<RecentLetters> all_letters = getRecents();
+                ObservableCollection<RecentLetters> all_letters = getRecents() ?? new ObservableCollection<RecentLetters>();
                 // The full list is kept so that a tapped letter opens with every letter available,
                 // not only the ten on this page.
                 allLetters = all_letters;

@@ -303,11 +303,13 @@ namespace dentatsukun.Views
         {
             try
             {
-                // The language is saved before registration, so if registration fails the stored
-                // language has changed while the interface culture and highlight have not.
+                // The language is saved before registration, which sends it; if registration
+                // fails the earlier language is saved back, as the interface culture and highlight
+                // have not changed.
                 Lungs item = (Lungs)e.Item;
                 string message = "";
                 string tag_lang = "";
+                string oldLang = config.serverDic2[account.server_address].lang;
 
                 // Clears the cached home result, presumably so home content is fetched again for
                 // the new language.
@@ -370,6 +372,11 @@ namespace dentatsukun.Views
 
                     await DisplayAlert(AppResources.Changed_Language, message, "OK");
                 }
+                else
+                {
+                    config.serverDic2[account.server_address].lang = oldLang;
+                    config.Save();
+                }
             }
             catch (Exception ex)
             {
@@ -384,6 +391,7 @@ namespace dentatsukun.Views
         // ヘッダークリック
         private async void OnHeaderLogo_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 // Guards against double taps starting two navigations; the finally block clears
@@ -403,6 +411,7 @@ namespace dentatsukun.Views
         // ホームアイコン押下
         private async void OnHomeIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (isMenuTapped == false)
@@ -420,6 +429,7 @@ namespace dentatsukun.Views
         // 戻るアイコン押下
         private async void OnBackIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (isMenuTapped == false)
@@ -437,6 +447,7 @@ namespace dentatsukun.Views
         // お知らせアイコン押下 
         private async void OnNewsIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (isMenuTapped == false)
@@ -454,6 +465,7 @@ namespace dentatsukun.Views
         // よくある質問押下
         private async void OnFaqIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (isMenuTapped == false)
@@ -471,6 +483,7 @@ namespace dentatsukun.Views
         // 設定アイコン押下
         private async void OnSettingIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (isMenuTapped == false)

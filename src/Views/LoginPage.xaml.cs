@@ -144,37 +144,47 @@ namespace dentatsukun.Views
 
                     Device.BeginInvokeOnMainThread(async () =>
                     {
-                        await this.Navigation.PopAsync();  // 現在の画面をpop 
-
-                        // 新旧検知のチェック　　（値が入ってたら旧）
-                        var info = JsonConvert.DeserializeObject<AcccessRegserver_address>(result.Text);
-
-                        var account = new Account();
-                        if (info.access_regserver.server_address == null)
+                        try
                         {
-                            // 新検査QRコードであれば、server_adddressを作成
-                            AcccessRegserver_address2 info2 = new AcccessRegserver_address2();
-                            info2 = JsonConvert.DeserializeObject<AcccessRegserver_address2>(result.Text);
-                            string server_address = "https://" + info2.access_regserver.server_name + "." + info2.access_regserver.website;
-                            account = this.getPresetData(server_address, info2.access_regserver.uid);
+                            await this.Navigation.PopAsync();  // 現在の画面をpop 
 
-                            if (account != null)
+                            // 新旧検知のチェック　　（値が入ってたら旧）
+                            var info = JsonConvert.DeserializeObject<AcccessRegserver_address>(result.Text);
+
+                            var account = new Account();
+                            if (info.access_regserver.server_address == null)
                             {
-                                account.server_address = server_address;
-                                account.uid = info2.access_regserver.uid;
-                                await this.Navigation.PushAsync(new InitialSettingPage(account));
+                                // 新検査QRコードであれば、server_adddressを作成
+                                AcccessRegserver_address2 info2 = new AcccessRegserver_address2();
+                                info2 = JsonConvert.DeserializeObject<AcccessRegserver_address2>(result.Text);
+                                string server_address = "https://" + info2.access_regserver.server_name + "." + info2.access_regserver.website;
+                                account = this.getPresetData(server_address, info2.access_regserver.uid);
+
+                                if (account != null)
+                                {
+                                    account.server_address = server_address;
+                                    account.uid = info2.access_regserver.uid;
+                                    await this.Navigation.PushAsync(new InitialSettingPage(account));
+                                }
+                            }
+                            else
+                            {
+                                account = this.getPresetData(info.access_regserver.server_address, info.access_regserver.uid);
+
+                                // 戻り値がnull以外の場合初期設定画面へ
+                                if (account != null)
+                                {
+                                    account.server_address = info.access_regserver.server_address;
+                                    account.uid = info.access_regserver.uid;
+                                    await this.Navigation.PushAsync(new InitialSettingPage(account));
+                                }
                             }
                         }
-                        else
+                        catch (Exception ex)
                         {
-                            account = this.getPresetData(info.access_regserver.server_address, info.access_regserver.uid);
-
-                            // 戻り値がnull以外の場合初期設定画面へ
-                            if (account != null)
+                            if (new LogMessage().displayLoginError(ex, "[ERR:LoginPage.OnScanResult()]") == null)
                             {
-                                account.server_address = info.access_regserver.server_address;
-                                account.uid = info.access_regserver.uid;
-                                await this.Navigation.PushAsync(new InitialSettingPage(account));
+                                await this.DisplayAlert(Resx.AppResources.Internet_Offline, Resx.AppResources.Check_signal_status, "OK");
                             }
                         }
                     });

@@ -101,6 +101,15 @@ namespace dentatsukun.Tests
             s.Tap("Label", "今月の献立");
             s.Tap("Button", AppResources.PDF_preview);
             Assert.Equal(ServerFile(s, "menu.pdf"), File.ReadAllBytes(pdf));
+
+            // With the server out of reach the cached copy is kept and opened, and a file never
+            // fetched is not shared but reported.
+            s.Server.DisposeAsync().AsTask().Wait();
+            File.WriteAllBytes(pdf, new byte[] { 1 });
+            Assert.Contains("[open file] " + pdf, TestPhone.Printed(() => s.Tap("Button", AppResources.PDF_preview)));
+            Assert.Equal(new byte[] { 1 }, File.ReadAllBytes(pdf));
+            File.Delete(pdf);
+            Assert.Contains("--- Alert: " + AppResources.Download_error, s.Tap("Button", AppResources.Get_data));
         }
 
         [Fact]
@@ -185,6 +194,11 @@ namespace dentatsukun.Tests
             Assert.Contains("CheckBox: checked", screen);
             Assert.Contains("Editor: 少しせき", screen);
             s.Screen = s.Phone.Pick(TestPhone.Find(screen, "Picker", "= 6"), "7");
+            // The server fails on the first send; the button still takes the next tap.
+            var health = s.Store.Data.health;
+            s.Store.Data.health = null;
+            s.Tap("Button", AppResources.Update);
+            s.Store.Data.health = health;
             s.Tap("Button", AppResources.Update);
             screen = s.Answer("OK");
 
@@ -207,6 +221,12 @@ namespace dentatsukun.Tests
             Assert.Contains(AppResources.Pages + "：2／2", screen);
             Assert.Contains("Label: 36.5", screen);
             Assert.DoesNotContain("2099", screen);
+
+            // A refused list request shows the server's message, then the empty list.
+            s.Screen = s.Phone.Back();
+            s.Store.Data.registrations.Clear();
+            Assert.Contains("--- Alert: " + AppResources.Cant_display_list, s.Tap("Label", "体調管理"));
+            Assert.Contains("Label: " + AppResources.No_data, s.Answer("OK"));
         }
     }
 }

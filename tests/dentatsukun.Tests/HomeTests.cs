@@ -38,6 +38,13 @@ namespace dentatsukun.Tests
             s.Screen = s.Phone.Back();
             s.Tap("Label", "園庭開放");
             Assert.StartsWith("# NoteDetailPage", s.Screen);
+
+            // A function the app has no page for opens nothing and leaves the other items working.
+            s.Store.Data.functions["func_other"] = new() { ["jname"] = "連絡帳", ["color"] = "#000000" };
+            s.Store.FindAccount("u1234567").functions.Add("func_other");
+            s.Restart();
+            Assert.StartsWith("# HomePage", s.Tap("Label", "連絡帳"));
+            Assert.StartsWith("# LetterPage", s.Tap("Label", "おたより"));
         }
 
         [Fact]

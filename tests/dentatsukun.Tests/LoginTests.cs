@@ -38,6 +38,15 @@ namespace dentatsukun.Tests
         {
             using var s = new AppSession();
             s.Tap("Image", "add_icon");
+            // A QR code that is not the registration text is reported on the login page.
+            Assert.DoesNotContain("unhandled exception", TestPhone.Printed(() =>
+            {
+                s.Tap("Button", AppResources.Login);
+                s.Type("Entry", "QR code", "hello");
+            }));
+            Assert.StartsWith("# LoginPage", s.Screen);
+            Assert.Contains("--- Alert: " + AppResources.Internet_Offline, s.Screen);
+            s.Answer("OK");
 
             var screen = s.Scan("u7654321");
             Assert.StartsWith("# InitialSettingPage", screen);

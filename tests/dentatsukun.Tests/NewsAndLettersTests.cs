@@ -132,6 +132,11 @@ namespace dentatsukun.Tests
             s.Screen = s.Phone.Back();
             Assert.DoesNotMatch(@"おたより\n\[\d+\]\* Label: \d+\n", s.Screen);
             Assert.Equal("3", config.currentAccount.badge_num);
+
+            // A refused list request shows the server's message, then says the list can't be shown.
+            s.Store.Data.registrations.Clear();
+            Assert.Contains("--- Alert: 最近のおたよりを表示できません", s.Tap("Label", "おたより"));
+            Assert.Contains("Label: " + AppResources.Cant_display_list, s.Answer("OK"));
         }
 
         [Fact]
