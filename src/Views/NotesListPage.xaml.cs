@@ -416,10 +416,11 @@ namespace dentatsukun.Views
         // トップページに遷移
         async void OnHeaderLogo_Tapped(object sender)
         {
+            if (this.isMenuTapped) return;
             try
             {
                 // Guards against a second tap starting another navigation while one is awaited.
-                // The finally block always clears the flag.
+                // The finally block clears the flag once that navigation ends.
                 if (!this.isMenuTapped)
                 {
                     this.isMenuTapped = true;
@@ -435,6 +436,7 @@ namespace dentatsukun.Views
         // 「ホーム」アイコンをクリック
         async void OnHomeIcon_Tapped(object sender)
         {
+            if (this.isMenuTapped) return;
             try
             {
                 if (!this.isMenuTapped)
@@ -453,6 +455,7 @@ namespace dentatsukun.Views
         // 「戻る」アイコンをクリック
         async void OnBackIcon_Tapped(object sender)
         {
+            if (this.isMenuTapped) return;
             try
             {
                 if (!this.isMenuTapped)
@@ -470,6 +473,7 @@ namespace dentatsukun.Views
         // 「FAQ」アイコンをクリック
         async void OnFaqIcon_Tapped(object sender)
         {
+            if (this.isMenuTapped) return;
             try
             {
                 if (!this.isMenuTapped)
@@ -487,6 +491,7 @@ namespace dentatsukun.Views
         // 「設定」アイコンをクリック
         async void OnSettingIcon_Tapped(object sender)
         {
+            if (this.isMenuTapped) return;
             try
             {
                 if (!this.isMenuTapped)

@@ -363,6 +363,7 @@ namespace dentatsukun.Views
 
         private async void OnHeaderLogo_Tapped(Object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 // The flag is set before the await, so a second tap during the same navigation
@@ -380,6 +381,7 @@ namespace dentatsukun.Views
         }
         private async void OnHomeIcon_Tapped(Object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -395,6 +397,7 @@ namespace dentatsukun.Views
         }
         private async void OnBackIcon_Tapped(Object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -410,6 +413,7 @@ namespace dentatsukun.Views
         }
         private async void OnNewsIcon_Tapped(Object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -425,6 +429,7 @@ namespace dentatsukun.Views
         }
         private async void OnFaqIcon_Tapped(Object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -440,6 +445,7 @@ namespace dentatsukun.Views
         }
         private async void OnSettingIcon_Tapped(Object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)

@@ -166,6 +166,7 @@ namespace dentatsukun.Views
         /// </summary>
         private async void OnHeaderLogo_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 // isMenuTapped drops repeated taps while a navigation is awaited, so a double tap
@@ -180,8 +181,8 @@ namespace dentatsukun.Views
             }
             finally
             {
-                // This also runs when the guard skipped the navigation, which clears the flag
-                // while another tap's navigation may still be in progress.
+                // A skipped tap returned before the try, so only the tap that navigated clears
+                // the flag.
                 isMenuTapped = false;
             }
         }
@@ -191,6 +192,7 @@ namespace dentatsukun.Views
         /// </summary>
         private async void OnHomeIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -210,6 +212,7 @@ namespace dentatsukun.Views
         /// </summary>
         private async void OnBackIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -227,6 +230,7 @@ namespace dentatsukun.Views
         //「通信情報」を押した
         private async void OnNewsIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -244,6 +248,7 @@ namespace dentatsukun.Views
         //「困ったときは」を押した
         private async void OnFaqIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -260,6 +265,7 @@ namespace dentatsukun.Views
 
         private async void OnSettingIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)

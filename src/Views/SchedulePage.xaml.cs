@@ -100,7 +100,7 @@ namespace dentatsukun.Views
                 scheduleDatas = await this.getScheduleData(ym);
 
                 // 行が1件もない場合は、「行がありません」を表示する
-                noDataLabel.IsVisible = scheduleDatas.Count < 1;
+                noDataLabel.IsVisible = scheduleDatas == null || scheduleDatas.Count < 1;
 
                 // リストビューへのデータバインド
                 listView.ItemsSource = scheduleDatas;
@@ -398,6 +398,7 @@ namespace dentatsukun.Views
         #region ハンバーガーメニューイベント
         private async void OnHeaderLogo_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 // This guard stops a second header tap from starting another navigation while one
@@ -423,6 +424,7 @@ namespace dentatsukun.Views
         /// </summary>
         private async void OnHomeIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -443,6 +445,7 @@ namespace dentatsukun.Views
 
         private async void OnBackIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -463,6 +466,7 @@ namespace dentatsukun.Views
 
         private async void OnNewsIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -483,6 +487,7 @@ namespace dentatsukun.Views
 
         private async void OnFaqIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -503,6 +508,7 @@ namespace dentatsukun.Views
 
         private async void OnSettingIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)

@@ -196,6 +196,7 @@ namespace dentatsukun.Views
         //ヘッダーロゴタップ時
         private async void OnHeaderLogo_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             // try/finally clears the guard even when navigation throws.
             try
             {
@@ -217,6 +218,7 @@ namespace dentatsukun.Views
         //ホームボタンタップ時
         private async void OnHomeIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 //ホーム画面に戻る
@@ -235,6 +237,7 @@ namespace dentatsukun.Views
         //戻るボタンタップ時
         private async void OnBackIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -253,6 +256,7 @@ namespace dentatsukun.Views
         //お知らせボタンタップ時
         private async void OnNewsIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -271,6 +275,7 @@ namespace dentatsukun.Views
         //FAQボタンタップ時
         private async void OnFaqIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -289,6 +294,7 @@ namespace dentatsukun.Views
         //設定ボタンタップ時
         private async void OnSettingIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)

@@ -15,8 +15,8 @@ namespace dentatsukun.Views
         bool isDisplayedOfflineAlert = false;
 
         /// <summary>
-        /// Both stay null until the matching wheel raises SelectedColorChanged; only those handlers
-        /// assign them, and registration stores whatever they hold.
+        /// Both start from the stored colours in OnAppearing; the matching wheel's
+        /// SelectedColorChanged replaces each, and registration stores whatever they hold.
         /// </summary>
         string start_color;
         string end_color;
@@ -47,12 +47,14 @@ namespace dentatsukun.Views
 
             try
             {
-                // The stored colours are looked up by uid and user_name. They are written back by
-                // uid and server_address, so both pairs must identify the same entry.
+                // The stored colours are looked up by uid and server_address, the entry they are
+                // written back to.
                 foreach (Models.Account acc in config.accountList)
                 {
-                    if (acc.uid == account.uid && acc.user_name == account.user_name)
+                    if (acc.uid == account.uid && acc.server_address == account.server_address)
                     {
+                        start_color = acc.wallPaper.start_color;
+                        end_color = acc.wallPaper.end_color;
                         // FromHex parses the saved #RRGGBB strings; a parse failure falls through
                         // to the catch below.
                         ColorWheel1.SelectedColor = Color.FromHex(acc.wallPaper.start_color);
@@ -234,6 +236,7 @@ namespace dentatsukun.Views
             }
             catch (Exception ex)
             {
+                (sender as Button).IsEnabled = true;
                 if (config.currentAccount.uid != null)
                 {
                     if (new LogMessage().displayError(ex, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:WallPaperImagePage.OnremovePhotoButtonClicked()]") == null)

@@ -112,8 +112,9 @@ namespace dentatsukun.Views
                 image.WidthRequest = config.deviceWidth;
                 image.HeightRequest = config.deviceHeight;
                 // The scale saved from the last pinch is restored here, so reopening the page
-                // shows the same zoom.
+                // shows the same zoom, and the next pinch goes on from it.
                 image.Scale = account.wallPaper.scale;
+                currentScale = image.Scale;
                 RemoveButton.IsVisible = true;
                 noImageLabel.IsVisible = false;
             }
@@ -194,6 +195,7 @@ namespace dentatsukun.Views
                         // The picker stream is copied fully into memory so it can be written out
                         // as a single byte array.
                         stream.CopyTo(ms);
+                        stream.Dispose();
                         saveSelectedImage(ms.ToArray());
                         foreach (var list in config.accountList)
                         {
@@ -367,9 +369,8 @@ namespace dentatsukun.Views
 
                 foreach (var list in config.accountList)
                 {
-                    // Here the account is matched on uid and user_name, while the other handlers
-                    // match on uid and server_address.
-                    if (list.uid == account.uid && list.user_name == account.user_name)
+                    // The account is matched on uid and server_address, as in the other handlers.
+                    if (list.uid == account.uid && list.server_address == account.server_address)
                     {
                         list.wallPaper.scale = currentScale;
                         if (config.currentAccount.uid == list.uid && config.currentAccount.server_address == list.server_address)

@@ -130,6 +130,7 @@ namespace dentatsukun.Views
         /// <param name="sender"></param>
         private async void OnHeaderLogo_Tapped(object sender)
         {
+            if (this.isMenuTapped) return;
             try
             {
                 // isMenuTapped is shared by all header handlers; a tap arriving while it is set
@@ -153,6 +154,7 @@ namespace dentatsukun.Views
         /// <param name="sender"></param>
         private async void OnHomeIcon_Tapped(object sender)
         {
+            if (this.isMenuTapped) return;
             try
             {
                 if (!this.isMenuTapped)
@@ -175,6 +177,7 @@ namespace dentatsukun.Views
         /// <param name="sender"></param>
         private async void OnBackIcon_Tapped(object sender)
         {
+            if (this.isMenuTapped) return;
             try
             {
                 if (!this.isMenuTapped)
@@ -196,6 +199,7 @@ namespace dentatsukun.Views
         /// <param name="sender"></param>
         private async void OnNewsIcon_Tapped(object sender)
         {
+            if (this.isMenuTapped) return;
             try
             {
                 if (!this.isMenuTapped)
@@ -218,6 +222,7 @@ namespace dentatsukun.Views
         /// <param name="sender"></param>
         private async void OnFaqIcon_Tapped(object sender)
         {
+            if (this.isMenuTapped) return;
             try
             {
                 if (!this.isMenuTapped)
@@ -239,6 +244,7 @@ namespace dentatsukun.Views
         /// <param name="sender"></param>
         private async void OnSettingIcon_Tapped(object sender)
         {
+            if (this.isMenuTapped) return;
             try
             {
                 if (!this.isMenuTapped)

@@ -149,6 +149,13 @@ namespace dentatsukun.Tests
             s.Screen = s.Phone.Pinch(TestPhone.Find(s.Screen, "Image", file), 1.5);
             Assert.Contains(file + " (zoomed x1.5)", s.Screen);
             Assert.Equal(1.5, Stored().currentAccount.wallPaper.scale);
+            // Opened anew, the page's next pinch goes on from the saved zoom.
+            s.Screen = s.Phone.Back();
+            s.Screen = s.Phone.Back();
+            s.Tap("Label", AppResources.Change_wallpaper);
+            s.Tap("Label", AppResources.Select_image);
+            s.Screen = s.Phone.Pinch(TestPhone.Find(s.Screen, "Image", file), 2);
+            Assert.Contains(file + " (zoomed x3)", s.Screen);
 
             // Restore_Default shows only when the page appears with a photo set.
             s.Screen = s.Phone.Back();

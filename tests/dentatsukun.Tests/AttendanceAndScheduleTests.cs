@@ -153,6 +153,13 @@ namespace dentatsukun.Tests
             s.Tap("Label", "＞");
             s.Tap("Label", "＞");
             Assert.Contains("Label: 遠足", s.Screen);
+
+            // Refused by the server: after its alert the month and the links to others show all the same.
+            s.Screen = s.Phone.Back();
+            s.Store.Data.registrations.Clear();
+            s.TapExactly("Label", "行事予定");
+            s.Answer("OK");
+            Assert.Contains("Label: " + AppResources.Next_month + " ＞", s.Screen);
         }
 
         [Fact]
