@@ -117,8 +117,8 @@ namespace dentatsukun.Views
                 // existRelationDic stays false, so no relation is required on update.
                 if (selectionData != null)
                 {
-                    // Each entry replaces selectionDic, so the last entry that has a dictionary
-                    // for the language decides the picker contents.
+                    // Each entry that has a dictionary replaces selectionDic, so the last one
+                    // decides the picker contents.
                     foreach (KeyValuePair<string, OptionItems> kvp in selectionData)
                     {
                         // The Japanese labels stand in when the entry has none for the server's

@@ -93,8 +93,10 @@ namespace dentatsukun.Views
             foreach (KeyValuePair<string, OptionItems> data in getSelectOptionsData() ?? new Dictionary<string, OptionItems>())
             {
                 // cmdDic is declared outside the loop. If the account language is not ja, en or
-                // pt, or the entry has no dictionary for that language, cmdDic keeps the previous
-                // entry's dictionary, or the empty one for the first entry.
+                // pt (tl has none at all), or the entry has no dictionary for that language, the
+                // entry's Japanese labels stand in.
+                if (data.Value.ja != null)
+                    cmdDic = data.Value.ja;
                 switch (config.serverDic2[config.currentAccount.server_address].lang)
                 {
                     case "ja":

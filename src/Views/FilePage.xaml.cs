@@ -592,6 +592,7 @@ namespace dentatsukun.Views
         //ヘッダーロゴクリック
         private async void OnHeaderLogo_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 // Ignores a second menu tap while a navigation is still running. The finally block
@@ -610,6 +611,7 @@ namespace dentatsukun.Views
         //ホームアイコンクリック
         private async void OnHomeIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -626,6 +628,7 @@ namespace dentatsukun.Views
         //戻るアイコンクリック
         private async void OnBackIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -642,6 +645,7 @@ namespace dentatsukun.Views
         //情報配信アイコンクリック
         private async void OnNewsIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -659,6 +663,7 @@ namespace dentatsukun.Views
         //問い合わせへ
         private async void OnFaqIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -675,6 +680,7 @@ namespace dentatsukun.Views
         //設定アイコンクリック
         private async void OnSettingIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)

@@ -153,10 +153,12 @@ namespace dentatsukun.Views
                 Dictionary<string, OptionItems> optionItemsList = getSelectOptionsData();
                 Dictionary<string, string> optionList = new Dictionary<string, string>();
 
-                // When several option groups are returned, the last group that has the current
-                // language wins. A group without that language leaves the earlier choice in place.
+                // When several option groups are returned, the last group wins. A group without
+                // the current language (tl has none at all) offers its Japanese labels.
                 foreach (var optionItems in optionItemsList)
                 {
+                    if (optionItems.Value.ja != null)
+                        optionList = optionItems.Value.ja;
                     switch (config.serverDic2[config.currentAccount.server_address].lang)
                     {
                         case "ja":
@@ -551,6 +553,7 @@ namespace dentatsukun.Views
         // メニューアイコン押下
         private async void OnHeaderLogo_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 // This flag is shared by all header icons. It stops a second tap from pushing or
@@ -572,6 +575,7 @@ namespace dentatsukun.Views
         // ホームボタン押下
         private async void OnHomeIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -589,6 +593,7 @@ namespace dentatsukun.Views
         // 戻るボタン押下
         private async void OnBackIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -606,6 +611,7 @@ namespace dentatsukun.Views
         // ニュースボタン押下
         private async void OnNewsIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -623,6 +629,7 @@ namespace dentatsukun.Views
         // よくある質問ボタン押下
         private async void OnFaqIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -640,6 +647,7 @@ namespace dentatsukun.Views
         // 設定ボタン押下
         private async void OnSettingIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)

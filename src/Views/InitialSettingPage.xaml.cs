@@ -159,9 +159,11 @@ namespace dentatsukun.Views
                 {
                     foreach (var data in selectionData)
                     {
-                        // Only "ja", "en" and "pt" select a dictionary. For any other language, or
-                        // when that language's entry is null, selectionDic keeps whatever the
-                        // previous entry set, or stays empty.
+                        // Only "ja", "en" and "pt" select a dictionary. For any other language
+                        // (tl has none at all), or when that language's entry is null, the
+                        // entry's Japanese labels stand in.
+                        if (data.Value.ja != null)
+                            selectionDic = data.Value.ja;
                         switch (lang)
                         {
                             case "ja":

@@ -496,6 +496,7 @@ namespace dentatsukun.Views
         /// </summary>
         async void OnHeaderLogo_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -513,6 +514,7 @@ namespace dentatsukun.Views
 
         async void OnHomeIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -529,6 +531,7 @@ namespace dentatsukun.Views
         }
         async void OnBackIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -546,6 +549,7 @@ namespace dentatsukun.Views
         }
         async void OnNewsIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -562,6 +566,7 @@ namespace dentatsukun.Views
         }
         async void OnFaqIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -578,6 +583,7 @@ namespace dentatsukun.Views
         }
         async void OnSettingIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)

@@ -362,6 +362,7 @@ namespace dentatsukun.Views
         /// <param name="sender"></param>
         private async void OnHeaderLogo_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -383,6 +384,7 @@ namespace dentatsukun.Views
         /// <param name="sender"></param>
         private async void OnHomeIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -404,6 +406,7 @@ namespace dentatsukun.Views
         /// <param name="sender"></param>
         private async void OnBackIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -420,6 +423,7 @@ namespace dentatsukun.Views
 
         private async void OnNewsIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -435,6 +439,7 @@ namespace dentatsukun.Views
         }
         private async void OnFaqIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)
@@ -450,6 +455,7 @@ namespace dentatsukun.Views
         }
         private async void OnSettingIcon_Tapped(object sender)
         {
+            if (isMenuTapped) return;
             try
             {
                 if (!isMenuTapped)

@@ -83,7 +83,7 @@ namespace dentatsukun.Tests
         }
 
         [Fact]
-        public void ContactDetailsInTagalogOfferTheJapaneseRelations()
+        public void InTagalogContactDetailsFilesHealthAndAnotherChildOfferTheJapaneseChoices()
         {
             using var s = new AppSession();
             Open(s, Hanako, AppResources.Language);
@@ -96,6 +96,18 @@ namespace dentatsukun.Tests
             s.Tap("Button", AppResources.Update);
             Assert.Contains(Alert(AppResources.Update, AppResources.Updated_account), s.Screen);
             Assert.Equal("r1", s.Store.FindAccount("u1234567").relation);
+
+            s.Answer("OK");
+            s.Tap("Image", "dentatsu_icon");
+            s.Tap("Label", "資料");
+            Assert.Contains("Label: 献立", s.Tap("Button", AppResources.Narrow_down));
+            s.Screen = s.Phone.Back();
+            s.Tap("Image", "dentatsu_icon");
+            s.Tap("Label", "体調管理");
+            Assert.Contains("Label: せき", s.Tap("Button", AppResources.Enter_health));
+            s.Tap("Image", "dentatsu_icon");
+            s.Tap("Image", "add_icon");
+            Assert.Contains("{0: 父 | 1: 母 | 2: 祖父母 | 3: その他}", s.Scan("u7654321"));
         }
 
         [Fact]
