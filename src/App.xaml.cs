@@ -32,7 +32,7 @@ namespace dentatsukun
                         {
                             // The indexer throws KeyNotFoundException when the account's server
                             // address is missing; the catch below then reports it as a login error
-                            // and still sets the first page.
+                            // and the first page is set after it.
                             if (config.serverDic2[config.currentAccount.server_address].lang != null && config.serverDic2[config.currentAccount.server_address].lang != "")
                             {
                                 string ln = config.serverDic2[config.currentAccount.server_address].lang;
@@ -87,22 +87,21 @@ namespace dentatsukun
                         }
                     }
                 }
-                // Any stored account opens HomePage directly; with none, or a null list, the user
-                // starts at LoginPage.
-                NavigationPage np = new NavigationPage(new LoginPage());
-                if(config.accountList != null && config.accountList.Count() > 0)
-                {
-                    np = new NavigationPage(new HomePage());
-                }
-                MainPage = np;
             }
             catch (Exception error)
             {
                 LogMessage lm = new LogMessage();
 
                 lm.displayLoginError(error, "[ERR:App.App()]");
-                MainPage = new NavigationPage(config.accountList != null && config.accountList.Count() > 0 ? (Page)new HomePage() : new LoginPage());
             }
+            // Any stored account opens HomePage directly; with none, or a null list, the user
+            // starts at LoginPage, also after a failed setup above.
+            NavigationPage np = new NavigationPage(new LoginPage());
+            if(config.accountList != null && config.accountList.Count() > 0)
+            {
+                np = new NavigationPage(new HomePage());
+            }
+            MainPage = np;
         }
 
         protected override void OnStart()
