@@ -83,6 +83,7 @@ namespace dentatsukun.Views
         {
             try
             {
+                _notesData = new NotesData();
                 if (api.existCsrfToken)
                 {
                     var result = api.getNotesDetail(noteId);
