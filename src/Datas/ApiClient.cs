@@ -220,7 +220,7 @@ namespace dentatsukun.Datas
             try {
                 var parameters = new Dictionary<String, String>();
                 //バージョン情報
-                var version = "ver.2.1.6".Replace("ver.", "");
+                var version = ConstantsValues.AppVersion.Replace("ver.", "");
                 // With a null uid no fields are added and an empty form is posted. The server then
                 // gets neither a uid nor a token.
                 if (this.uid != null)
@@ -254,7 +254,7 @@ namespace dentatsukun.Datas
     
                 var parameters = new Dictionary<String, String>();
                 //バージョン情報
-                var version = "ver.2.1.6".Replace("ver.", "");
+                var version = ConstantsValues.AppVersion.Replace("ver.", "");
                 if (this.uid != null)
                 {
                     parameters.Add("uid", this.uid);
@@ -311,7 +311,7 @@ namespace dentatsukun.Datas
     
                 var parameters = new Dictionary<String, String>();
                 //バージョン情報
-                var version = "ver.2.1.6".Replace("ver.", "");
+                var version = ConstantsValues.AppVersion.Replace("ver.", "");
                 if (this.uid != null)
                 {
                     parameters.Add("uid", this.uid);
@@ -360,7 +360,7 @@ namespace dentatsukun.Datas
             try {
                 var parameters = new Dictionary<String, String>();
                 //バージョン情報
-                var version = "ver.2.1.6".Replace("ver.", "");
+                var version = ConstantsValues.AppVersion.Replace("ver.", "");
                 if (this.uid != null)
                 {
                     parameters.Add("uid", this.uid);
@@ -2260,7 +2260,7 @@ namespace dentatsukun.Datas
             try {
                 var parameters = new Dictionary<String, String>();
                 //バージョン情報
-                var version = "ver.2.1.6".Replace("ver.", "");
+                var version = ConstantsValues.AppVersion.Replace("ver.", "");
                     // These fields are added without a uid check, so a log is posted even when uid
                     // is null, with a null uid value.
                     parameters.Add("_csrfToken", this._csrfToken);
