@@ -101,8 +101,7 @@ namespace dentatsukun.Datas
                 {
                     // Construction already does a blocking HTTP round trip for the CSRF token, so
                     // the first GetInstance for a key waits on the network.
-                    var instance = new ApiClient(address, uid);
-                    _inctances[key] = instance;
+                    _inctances[key] = new ApiClient(address, uid);
                 }
 
                 return _inctances[key];
@@ -2294,8 +2293,7 @@ namespace dentatsukun.Datas
                 if(!String.IsNullOrEmpty(apiResult))
                 {
                     try {
-                        LogResult result = JsonConvert.DeserializeObject<LogResult>(apiResult);
-                        return result;
+                        return JsonConvert.DeserializeObject<LogResult>(apiResult);
                     } catch(Exception e) {
                         //単体で投げるため、 LogMessageは生成しない
                         throw new JsonException(e.Message + ": " + e.StackTrace);
