@@ -894,12 +894,12 @@ namespace dentatsukun.Models
                             break;
                         case "i":
                             type_text = Resx.AppResources.Info;//"情報";
-                            categoryBackColor = Color.FromHex("#172A88");
+                            categoryBackColor = Color.FromHex(ThemeConfig.mainColor);
                             categoryTextColor = Color.White;
                             break;
                         case "PR":
                             type_text = Resx.AppResources.Advertisement;
-                            categoryBackColor = Color.FromHex("#ff0000");
+                            categoryBackColor = Color.FromHex(ThemeConfig.redColor);
                             categoryTextColor = Color.White;
                             break;
                         case "v":

@@ -126,7 +126,7 @@ namespace dentatsukun.Controls
             this.Margin = new Thickness(0, 10, 0, 10);
 
             // Fixed hex border color, not a resource, so it does not follow theme changes.
-            this.BorderColor = Color.FromHex("#06C755");
+            this.BorderColor = Color.FromHex(ThemeConfig.LINEColor);
         }
     }
 }

@@ -262,7 +262,7 @@ namespace dentatsukun.TemplatePage
         {
             // This fixed color feeds the two-pixel divider under the header. The setter discards
             // any value, so this color cannot be changed through binding.
-            get { return Color.FromHex("#172A88"); }
+            get { return Color.FromHex(ThemeConfig.mainColor); }
             set { }
         }
     }

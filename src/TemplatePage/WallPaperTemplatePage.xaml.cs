@@ -120,7 +120,7 @@ namespace dentatsukun.TemplatePage
         {
             // Fixed colour for the thin rule under the header; the setter discards any value, so a
             // style or binding cannot change it.
-            get => Color.FromHex("#172A88");
+            get => Color.FromHex(ThemeConfig.mainColor);
             set { }
         }
         /// <summary>
