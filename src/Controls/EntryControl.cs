@@ -13,7 +13,6 @@ namespace dentatsukun.Controls
             HeightRequest = 50;
             TextColor = Color.Black;
             BackgroundColor = Color.White;
-            HeightRequest = 50;
         }
     }
 

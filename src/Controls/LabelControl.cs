@@ -163,7 +163,6 @@ namespace dentatsukun.Controls
             TextColor = Color.White;
             FontSize = 16;
             HorizontalTextAlignment = TextAlignment.Center;
-            HorizontalTextAlignment = TextAlignment.Center;
             VerticalTextAlignment = TextAlignment.Center;
         }
     }
