@@ -10,7 +10,7 @@ namespace dentatsukun.Controls
     {
         public MainEntry()
         {
-            HeightRequest = 50;
+            HeightRequest = ThemeConfig.mainInputHeight;
             TextColor = Color.Black;
             BackgroundColor = Color.White;
         }
@@ -20,7 +20,7 @@ namespace dentatsukun.Controls
     {
         public PasswordEntry()
         {
-            HeightRequest = 50;
+            HeightRequest = ThemeConfig.mainInputHeight;
             // The numeric keyboard only picks the on-screen keys. It does not restrict what ends
             // up in Text.
             Keyboard = Keyboard.Numeric;

@@ -17,7 +17,7 @@ namespace dentatsukun.Controls
             IsPullToRefreshEnabled = true;
             BackgroundColor = Color.Transparent;
             Margin = new Thickness(0, 10, 0, 10);
-            RowHeight = 60;
+            RowHeight = ThemeConfig.MainListViewRowHeight;
         }
     }
 
