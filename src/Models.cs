@@ -724,7 +724,7 @@ namespace dentatsukun.Models
                             break;
                     }
                     _file_ext = value;
-                    iconImageSource = ImageSource.FromResource("dentatsukun.img." + imageStr + ".png");
+                    iconImageSource = ImageSource.FromResource(ThemeConfig.imageRootStr + imageStr + ".png");
                     PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("_file_ext"));
                 }
             }
