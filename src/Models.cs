@@ -480,8 +480,7 @@ namespace dentatsukun.Models
                     _image = value;
                     // The value must be an absolute URI string, because new Uri throws otherwise.
                     // image_source is updated before this property's own change notice.
-                    Uri uri = new Uri(value);
-                    image_source = uri;
+                    image_source = new Uri(value);
                     PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("image"));
                 }
             }
