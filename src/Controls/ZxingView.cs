@@ -66,9 +66,9 @@ namespace dentatsukun.Controls
         void OnSourceChanged(ImageSource source)
         {
             // Builds a fresh helper for every change; nothing is kept between calls.
-            Source source1 = new Source(source);
-            source1.OnSourceChanged(scanner);
-            Source = source1.ImageSource;
+            Source sourceHelper = new Source(source);
+            sourceHelper.OnSourceChanged(scanner);
+            Source = sourceHelper.ImageSource;
 
         }
     }
