@@ -153,10 +153,10 @@ namespace dentatsukun.TemplatePage
                 LogMessage log = new LogMessage();
                 // If currentAccount is null, this line throws inside the catch block and the
                 // exception leaves the constructor.
-                var navigationError = log.displayError(ex, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:HeaderFooterPage.HeaderFooterPage()]");
+                var result = log.displayError(ex, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:HeaderFooterPage.HeaderFooterPage()]");
                 // The offline alert is shown only when displayError returns null; any other result
                 // is ignored.
-                if (navigationError == null)
+                if (result == null)
                 {
                     Application.Current.MainPage.DisplayAlert(AppResources.Internet_Offline, AppResources.Check_signal_status, "OK");
                     return;
@@ -195,8 +195,8 @@ namespace dentatsukun.TemplatePage
                 if (config.currentAccount.uid != null)
                 {
                     LogMessage log = new LogMessage();
-                    var navigationError = log.displayError(ex, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:TemplatePage.AccountTapped()]");
-                    if (navigationError == null)
+                    var result = log.displayError(ex, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:TemplatePage.AccountTapped()]");
+                    if (result == null)
                     {
                         await DisplayAlert(AppResources.Internet_Offline, AppResources.Check_signal_status, "OK");
                         return;
