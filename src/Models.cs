@@ -480,8 +480,7 @@ namespace dentatsukun.Models
                     _image = value;
                     // The value must be an absolute URI string, because new Uri throws otherwise.
                     // image_source is updated before this property's own change notice.
-                    Uri uri = new Uri(value);
-                    image_source = uri;
+                    image_source = new Uri(value);
                     PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("image"));
                 }
             }
@@ -724,7 +723,7 @@ namespace dentatsukun.Models
                             break;
                     }
                     _file_ext = value;
-                    iconImageSource = ImageSource.FromResource("dentatsukun.img." + imageStr + ".png");
+                    iconImageSource = ImageSource.FromResource(ThemeConfig.imageRootStr + imageStr + ".png");
                     PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("_file_ext"));
                 }
             }
@@ -894,12 +893,12 @@ namespace dentatsukun.Models
                             break;
                         case "i":
                             type_text = Resx.AppResources.Info;//"情報";
-                            categoryBackColor = Color.FromHex("#172A88");
+                            categoryBackColor = Color.FromHex(ThemeConfig.mainColor);
                             categoryTextColor = Color.White;
                             break;
                         case "PR":
                             type_text = Resx.AppResources.Advertisement;
-                            categoryBackColor = Color.FromHex("#ff0000");
+                            categoryBackColor = Color.FromHex(ThemeConfig.redColor);
                             categoryTextColor = Color.White;
                             break;
                         case "v":
