@@ -841,10 +841,10 @@ namespace dentatsukun.Views
                     reasonStr = null;
 
                     // 日付が業務可能日付か休業日かを判断して表示内容を分岐 DayLabel
-                    string testStr = tapped_date.ToString("yyyy-MM-d");
-                    if (!closingDates.Contains(testStr))
+                    string tappedDateStr = tapped_date.ToString("yyyy-MM-d");
+                    if (!closingDates.Contains(tappedDateStr))
                     {
-                        setInputArea(testStr);
+                        setInputArea(tappedDateStr);
                         string dateNumTitle = tapped_date.ToString("M", culture);
                         string dayJpTitle = tapped_date.ToString("ddd", culture);
                         dateLabel.Text = dateNumTitle + "(" + dayJpTitle + ")";
@@ -857,9 +857,9 @@ namespace dentatsukun.Views
                         updateButton.IsVisible = false;
                         // A closing day that was already sent still opens its input area so the
                         // report can be viewed or withdrawn.
-                        if (modifiedDates.Contains(testStr))
+                        if (modifiedDates.Contains(tappedDateStr))
                         {
-                            setInputArea(testStr);
+                            setInputArea(tappedDateStr);
                             string dateNumTitle = tapped_date.ToString("M", culture);
                             string dayJpTitle = tapped_date.ToString("ddd", culture);
                             dateLabel.Text = dateNumTitle + "(" + dayJpTitle + ")";
