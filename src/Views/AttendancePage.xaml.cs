@@ -1008,20 +1008,20 @@ namespace dentatsukun.Views
                 {
                     // This builds the list of missing items. The line break is added only when
                     // both items are listed.
-                    string QuestionMark = "";       // => 未入力
+                    string missingItems = "";       // => 未入力
                     if (!isChangedAttendance)
                     {
-                        QuestionMark = "・" + AppResources.Attendance;
+                        missingItems = "・" + AppResources.Attendance;
                         if(!isChangedReason) {
-                            QuestionMark = QuestionMark + "\r\n";
+                            missingItems = missingItems + "\r\n";
                         }
                     }
                     if (!isChangedReason)
                     {
-                        QuestionMark = QuestionMark + "・" + AppResources.Reason;
+                        missingItems = missingItems + "・" + AppResources.Reason;
                     }
 
-                    DisplayAlert(AppResources.Enter_Below, QuestionMark, "OK");
+                    DisplayAlert(AppResources.Enter_Below, missingItems, "OK");
                 }
 
                 // Any attempt, whether sent or refused, counts as leaving the input state, so
