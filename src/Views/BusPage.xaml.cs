@@ -63,9 +63,9 @@ namespace dentatsukun.Views
             {
                 // displayError returning null means the error was not handled there, so the
                 // offline alert is shown instead.
-                var Obj = new LogMessage();
+                var log = new LogMessage();
                 //処理なしの場合は通信不可の表示
-                if (Obj.displayError(ex, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:AttendanecePage.initApi()]") == null) DisplayAlert(Resx.AppResources.Internet_Offline, Resx.AppResources.Check_signal_status, "OK");
+                if (log.displayError(ex, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:AttendanecePage.initApi()]") == null) DisplayAlert(Resx.AppResources.Internet_Offline, Resx.AppResources.Check_signal_status, "OK");
             }
         }
 
@@ -120,9 +120,9 @@ namespace dentatsukun.Views
                 // no offline alert.
                 if (!ex.Message.Contains("grpc"))
                 {
-                    var Obj = new LogMessage();
+                    var log = new LogMessage();
                     //処理なしの場合は通信不可の表示
-                    if (Obj.displayError(ex, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:BusPage.InitMap()]") == null)
+                    if (log.displayError(ex, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:BusPage.InitMap()]") == null)
                         DisplayAlert(Resx.AppResources.Internet_Offline, Resx.AppResources.Check_signal_status, "OK");
                 }
             }
