@@ -248,7 +248,7 @@ namespace dentatsukun.Views
 				{
 					Text = str,
 					FontSize = 18,
-					TextColor = Color.FromHex("#172A88"),
+					TextColor = Color.FromHex(ThemeConfig.mainColor),
 					HorizontalOptions = LayoutOptions.StartAndExpand
 				};
 				//次のページ送り
@@ -257,7 +257,7 @@ namespace dentatsukun.Views
 				{
 					Text = str2,
 					FontSize = 18,
-					TextColor = Color.FromHex("#172A88"),
+					TextColor = Color.FromHex(ThemeConfig.mainColor),
 					HorizontalOptions = LayoutOptions.EndAndExpand
 				};
 

@@ -151,9 +151,9 @@ namespace dentatsukun.Views
                 paginationStack.Children.Add(total_length);
 
                 string prevStr = "＜ " + AppResources.Prev + " " + 10.ToString() + " " + AppResources.Items;
-                Label prevLabel = new Label { Text = prevStr, FontSize = 18, TextColor = Color.FromHex("#172A88"), HorizontalOptions = LayoutOptions.StartAndExpand };
+                Label prevLabel = new Label { Text = prevStr, FontSize = 18, TextColor = Color.FromHex(ThemeConfig.mainColor), HorizontalOptions = LayoutOptions.StartAndExpand };
                 string nextStr = AppResources.Next + " " + 10.ToString() + " " + AppResources.Items + " ＞";
-                Label nextLabel = new Label { Text = nextStr, FontSize = 18, TextColor = Color.FromHex("#172A88"), HorizontalOptions = LayoutOptions.EndAndExpand };
+                Label nextLabel = new Label { Text = nextStr, FontSize = 18, TextColor = Color.FromHex(ThemeConfig.mainColor), HorizontalOptions = LayoutOptions.EndAndExpand };
 
                 StackLayout btnLayout = new StackLayout { Orientation = StackOrientation.Horizontal };
                 // The previous link appears only from page 2 onward.

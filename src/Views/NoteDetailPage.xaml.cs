@@ -36,7 +36,7 @@ namespace dentatsukun.Views
             InitializeComponent();
             CurrentAccount = config.currentAccount.org_belong + "　" + config.currentAccount.class_belong + "\r\n" + config.currentAccount.user_name;
             PageTitle = AppResources.News;
-            PageTitleColor = Color.FromHex("#172A88");
+            PageTitleColor = Color.FromHex(ThemeConfig.mainColor);
             noteId = notesData.note_id;
             _notesCollection = notesCollection;
             initApi();

@@ -39,7 +39,7 @@ namespace dentatsukun.Views
             // Starts the indicator. OnAppearing stops it with a second toggle.
             this.DisplayLoading();
             this.PageTitle = Resx.AppResources.News;
-            this.PageTitleColor = Color.FromHex("#172A88");
+            this.PageTitleColor = Color.FromHex(ThemeConfig.mainColor);
             // Organisation and class are joined by a full-width space, and the user name goes on a
             // second line.
             this.CurrentAccount = config.currentAccount.org_belong + "　" + config.currentAccount.class_belong + "\r\n" + config.currentAccount.user_name;
@@ -173,7 +173,7 @@ namespace dentatsukun.Views
                 {
                     Text = "＜ " + Resx.AppResources.Prev + " " + 10.ToString() + " " + Resx.AppResources.Item,
                     FontSize = 18,
-                    TextColor = Color.FromHex("#172A88"),
+                    TextColor = Color.FromHex(ThemeConfig.mainColor),
                     HorizontalOptions = LayoutOptions.StartAndExpand
                 };
 
@@ -181,7 +181,7 @@ namespace dentatsukun.Views
                 {
                     Text = Resx.AppResources.Next + " " + 10.ToString() + " " + Resx.AppResources.Item + " ＞",
                     FontSize = 18,
-                    TextColor = Color.FromHex("#172A88"),
+                    TextColor = Color.FromHex(ThemeConfig.mainColor),
                     HorizontalOptions = LayoutOptions.EndAndExpand
                 };
 
