@@ -114,7 +114,7 @@ namespace dentatsukun.Views
                 webView.RegisterAction(data =>
                 {
                     webViewHeight = int.Parse(data) + 40;
-                    ((VisualElement)webView).HeightRequest = webViewHeight;
+                    webView.HeightRequest = webViewHeight;
                 });
             }
             catch (Exception ex)
