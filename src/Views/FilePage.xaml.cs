@@ -699,12 +699,12 @@ namespace dentatsukun.Views
         {
             try
             {
-                int next_position = 0;
+                int prev_position = 0;
                 // A right swipe goes to the previous file. Nothing happens on the first file.
                 if (file_id_dic.IndexOf(fileId) > 0)
                 {
-                    next_position = file_id_dic.IndexOf(fileId) - 1;
-                    fileId = file_id_dic[next_position];
+                    prev_position = file_id_dic.IndexOf(fileId) - 1;
+                    fileId = file_id_dic[prev_position];
                     setFileView();
                 }
             }
@@ -723,12 +723,12 @@ namespace dentatsukun.Views
         {
             try
             {
-                int prev_position = 0;
+                int next_position = 0;
                 // A left swipe goes to the next file. Nothing happens on the last file.
                 if (file_id_dic.Count > file_id_dic.IndexOf(fileId) + 1)
                 {
-                    prev_position = file_id_dic.IndexOf(fileId) + 1;
-                    fileId = file_id_dic[prev_position];
+                    next_position = file_id_dic.IndexOf(fileId) + 1;
+                    fileId = file_id_dic[next_position];
                     setFileView();
                 }
             }
