@@ -277,8 +277,8 @@ namespace dentatsukun.Views
 				}
 				paginationStack.Children.Add(stack);
 
-				TapGestureRecognizer gesture2 = new TapGestureRecognizer();
-				gesture2.Tapped += async (s, e) =>
+				TapGestureRecognizer nextLabelGestureRecognizer = new TapGestureRecognizer();
+				nextLabelGestureRecognizer.Tapped += async (s, e) =>
 				{
 					// tap blocks a second page change while one is running. It is cleared only
 					// after the list is rebuilt.
@@ -304,10 +304,10 @@ namespace dentatsukun.Views
 						}
 					}
 				};
-				nextLabel.GestureRecognizers.Add(gesture2);
+				nextLabel.GestureRecognizers.Add(nextLabelGestureRecognizer);
 
-				TapGestureRecognizer gesture3 = new TapGestureRecognizer();
-				gesture3.Tapped += async (s, e) =>
+				TapGestureRecognizer previousLabelGestureRecognizer = new TapGestureRecognizer();
+				previousLabelGestureRecognizer.Tapped += async (s, e) =>
 				{
 					if (tap) return;
 					tap = true;
@@ -329,7 +329,7 @@ namespace dentatsukun.Views
 						}
 					}
 				};
-				previousLabel.GestureRecognizers.Add(gesture3);
+				previousLabel.GestureRecognizers.Add(previousLabelGestureRecognizer);
 			}
 			catch (Exception ex)
 			{
