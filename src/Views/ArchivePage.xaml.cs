@@ -243,19 +243,19 @@ namespace dentatsukun.Views
 				};
 				paginationStack.Children.Add(labelcount);
 				//前のページ送り
-				string str = "＜ "+Resx.AppResources.Prev + " " + 10.ToString() +" "+ Resx.AppResources.Items;
+				string previousStr = "＜ "+Resx.AppResources.Prev + " " + 10.ToString() +" "+ Resx.AppResources.Items;
 				Label previousLabel = new Label
 				{
-					Text = str,
+					Text = previousStr,
 					FontSize = 18,
 					TextColor = Color.FromHex(ThemeConfig.mainColor),
 					HorizontalOptions = LayoutOptions.StartAndExpand
 				};
 				//次のページ送り
-				string str2 = Resx.AppResources.Next + " " + 10.ToString() +" "+ Resx.AppResources.Items + " ＞";
+				string nextStr = Resx.AppResources.Next + " " + 10.ToString() +" "+ Resx.AppResources.Items + " ＞";
 				Label nextLabel = new Label
 				{
-					Text = str2,
+					Text = nextStr,
 					FontSize = 18,
 					TextColor = Color.FromHex(ThemeConfig.mainColor),
 					HorizontalOptions = LayoutOptions.EndAndExpand
