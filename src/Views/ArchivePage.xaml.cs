@@ -427,10 +427,10 @@ namespace dentatsukun.Views
             {
 				// Files, the full filtered list, is passed along with the tapped item, not just
 				// the ten rows shown.
-				FilesData files = (FilesData)e.Item;
-				if (files != null)
+				FilesData file = (FilesData)e.Item;
+				if (file != null)
 				{
-					await this.Navigation.PushAsync(new FilePage(files,Files));
+					await this.Navigation.PushAsync(new FilePage(file,Files));
 				}
 			}
 			catch(Exception ex)
