@@ -243,21 +243,21 @@ namespace dentatsukun.Views
 				};
 				paginationStack.Children.Add(labelcount);
 				//前のページ送り
-				string str = "＜ "+Resx.AppResources.Prev + " " + 10.ToString() +" "+ Resx.AppResources.Items;
+				string previousStr = "＜ "+Resx.AppResources.Prev + " " + 10.ToString() +" "+ Resx.AppResources.Items;
 				Label previousLabel = new Label
 				{
-					Text = str,
+					Text = previousStr,
 					FontSize = 18,
-					TextColor = Color.FromHex("#172A88"),
+					TextColor = Color.FromHex(ThemeConfig.mainColor),
 					HorizontalOptions = LayoutOptions.StartAndExpand
 				};
 				//次のページ送り
-				string str2 = Resx.AppResources.Next + " " + 10.ToString() +" "+ Resx.AppResources.Items + " ＞";
+				string nextStr = Resx.AppResources.Next + " " + 10.ToString() +" "+ Resx.AppResources.Items + " ＞";
 				Label nextLabel = new Label
 				{
-					Text = str2,
+					Text = nextStr,
 					FontSize = 18,
-					TextColor = Color.FromHex("#172A88"),
+					TextColor = Color.FromHex(ThemeConfig.mainColor),
 					HorizontalOptions = LayoutOptions.EndAndExpand
 				};
 
@@ -277,8 +277,8 @@ namespace dentatsukun.Views
 				}
 				paginationStack.Children.Add(stack);
 
-				TapGestureRecognizer gesture2 = new TapGestureRecognizer();
-				gesture2.Tapped += async (s, e) =>
+				TapGestureRecognizer nextLabelGestureRecognizer = new TapGestureRecognizer();
+				nextLabelGestureRecognizer.Tapped += async (s, e) =>
 				{
 					// tap blocks a second page change while one is running. It is cleared only
 					// after the list is rebuilt.
@@ -304,10 +304,10 @@ namespace dentatsukun.Views
 						}
 					}
 				};
-				nextLabel.GestureRecognizers.Add(gesture2);
+				nextLabel.GestureRecognizers.Add(nextLabelGestureRecognizer);
 
-				TapGestureRecognizer gesture3 = new TapGestureRecognizer();
-				gesture3.Tapped += async (s, e) =>
+				TapGestureRecognizer previousLabelGestureRecognizer = new TapGestureRecognizer();
+				previousLabelGestureRecognizer.Tapped += async (s, e) =>
 				{
 					if (tap) return;
 					tap = true;
@@ -329,7 +329,7 @@ namespace dentatsukun.Views
 						}
 					}
 				};
-				previousLabel.GestureRecognizers.Add(gesture3);
+				previousLabel.GestureRecognizers.Add(previousLabelGestureRecognizer);
 			}
 			catch (Exception ex)
 			{
@@ -427,10 +427,10 @@ namespace dentatsukun.Views
             {
 				// Files, the full filtered list, is passed along with the tapped item, not just
 				// the ten rows shown.
-				FilesData files = (FilesData)e.Item;
-				if (files != null)
+				FilesData file = (FilesData)e.Item;
+				if (file != null)
 				{
-					await this.Navigation.PushAsync(new FilePage(files,Files));
+					await this.Navigation.PushAsync(new FilePage(file,Files));
 				}
 			}
 			catch(Exception ex)
