@@ -31,7 +31,7 @@ namespace dentatsukun.Views
             // on a second line.
             this.CurrentAccount = config.currentAccount.org_belong + "　" + config.currentAccount.class_belong + "\r\n" + config.currentAccount.user_name;
             this.PageTitle = AppResources.Delete_account;
-            this.PageTitleColor = Color.FromHex("#172A88");
+            this.PageTitleColor = Color.FromHex(ThemeConfig.mainColor);
             this.OnBackIconTapped = new Command(OnBackIcon_Tapped);
             this.OnNewsIconTapped = new Command(OnNewsIcon_Tapped);
             this.OnSettingIconTapped = new Command(OnSettingIcon_Tapped);

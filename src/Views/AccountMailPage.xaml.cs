@@ -41,7 +41,7 @@ namespace dentatsukun.Views
                 // break, then the user name.
                 CurrentAccount = config.currentAccount.org_belong + "　" + config.currentAccount.class_belong + "\r\n" + config.currentAccount.user_name;
                 PageTitle = AppResources.Account_setting;
-                PageTitleColor = Color.FromHex("#172A88");
+                PageTitleColor = Color.FromHex(ThemeConfig.mainColor);
                 this.account = account;
                 initApi();
                 getAccountInfo();

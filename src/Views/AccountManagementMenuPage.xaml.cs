@@ -41,7 +41,7 @@ namespace dentatsukun.Views
             // The page title uses the passed account, which is also the one handed to every
             // subpage opened from this menu.
             this.PageTitle = account.user_name;
-            this.PageTitleColor = Color.FromHex("#172A88");
+            this.PageTitleColor = Color.FromHex(ThemeConfig.mainColor);
 
             this.OnBackIconTapped = new Command(OnBackIcon_Tapped);
             this.OnNewsIconTapped = new Command(OnNewsIcon_Tapped);

@@ -42,7 +42,7 @@ namespace dentatsukun.Views
                 // user name on a new line.
                 CurrentAccount = config.currentAccount.org_belong + "　" + config.currentAccount.class_belong + "\r\n" + config.currentAccount.user_name;
                 PageTitle = AppResources.Account_management;
-                PageTitleColor = Color.FromHex("#172A88");
+                PageTitleColor = Color.FromHex(ThemeConfig.mainColor);
                 OnBackIconTapped = new Command(OnBackIcon_Tapped);
                 OnNewsIconTapped = new Command(OnNewsIcon_Tapped);
                 OnSettingIconTapped = new Command(OnSettingIcon_Tapped);

@@ -30,7 +30,7 @@ namespace dentatsukun.Views
             // space, and the user name on the next line.
             CurrentAccount = config.currentAccount.org_belong + "　" + config.currentAccount.class_belong + "\r\n" + config.currentAccount.user_name;
             PageTitle = AppResources.Add_Device;
-            PageTitleColor = Color.FromHex("#172A88");
+            PageTitleColor = Color.FromHex(ThemeConfig.mainColor);
 
             OnBackIconTapped = new Command(OnBackIcon_Tapped);
             OnNewsIconTapped = new Command(OnNewsIcon_Tapped);

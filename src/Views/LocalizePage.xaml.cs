@@ -70,7 +70,7 @@ namespace dentatsukun.Views
             this.account = account;
 
             PageTitle = AppResources.Language;
-            PageTitleColor = Color.FromHex("#172A88");
+            PageTitleColor = Color.FromHex(ThemeConfig.mainColor);
             CurrentAccount = config.currentAccount.org_belong + "　" + config.currentAccount.class_belong + "\r\n" + config.currentAccount.user_name;
             selectLanguageLabel.Text = AppResources.Select_language;
 
@@ -228,7 +228,7 @@ namespace dentatsukun.Views
                             {
                                 Lungs lungs = new Lungs();
                                 lungs.l_name = kvText.Value;
-                                lungs.l_color = Color.FromHex("#172A88");
+                                lungs.l_color = Color.FromHex(ThemeConfig.mainColor);
                                 lungs.l_key = kvText.Key;
                                 // Marks the saved language; the other rows keep the default
                                 // colour.
@@ -363,7 +363,7 @@ namespace dentatsukun.Views
                     // rebuilt below with names in the new language.
                     foreach (Lungs lungs in this.Lungs)
                     {
-                        lungs.l_color = Color.FromHex("#172A88");
+                        lungs.l_color = Color.FromHex(ThemeConfig.mainColor);
                     }
                     item.l_color = Color.Accent;
 

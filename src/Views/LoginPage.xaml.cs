@@ -61,7 +61,7 @@ namespace dentatsukun.Views
                     {
                         Text = config.configSaveDateStr,
                         HorizontalTextAlignment = TextAlignment.Center,
-                        TextColor = Color.FromHex("#172A88"),
+                        TextColor = Color.FromHex(ThemeConfig.mainColor),
                     };
 
                     valueLabel.LongPress += this.OnConfigSaveStackTapped;
