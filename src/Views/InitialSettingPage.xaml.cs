@@ -127,7 +127,7 @@ namespace dentatsukun.Views
             {
 
                 //ロゴ
-                logoImage.Source = ImageSource.FromResource("dentatsukun.img.logo.png");
+                logoImage.Source = ImageSource.FromResource(ThemeConfig.logoImageStr);
 
                 //フッター
                 footerStack.Children.Clear();

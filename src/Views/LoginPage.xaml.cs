@@ -21,7 +21,7 @@ namespace dentatsukun.Views
         public LoginPage()
         {
             this.InitializeComponent();
-            this.logoImage.Source = ImageSource.FromResource("dentatsukun.img.logo.png");
+            this.logoImage.Source = ImageSource.FromResource(ThemeConfig.logoImageStr);
             this.lineLogoImage.Source = ImageSource.FromResource("dentatsukun.img.LINE_Brand_icon.png");
             this.lineNameImage.Source = ImageSource.FromResource("dentatsukun.img.line_twoline.png");
         }
