@@ -448,10 +448,10 @@ namespace dentatsukun.Views
                         nicknamestr = "";
                     }
                     // Empty or null text fields are sent as "".
-                    DeviceTokenRoot componentParts = registDeviceToken(nicknamestr, mailStr, check_state, relationStr);
-                    if (componentParts != null)
+                    DeviceTokenRoot result = registDeviceToken(nicknamestr, mailStr, check_state, relationStr);
+                    if (result != null)
                     {
-                        if (componentParts.Type == "success")
+                        if (result.Type == "success")
                         {
                             // Fields are cleared only after the alert is dismissed, then the page
                             // is popped.
@@ -464,7 +464,7 @@ namespace dentatsukun.Views
                         }
                         else
                         {
-                            await DisplayAlert(AppResources.Failed_to_update, componentParts.Message, "OK");
+                            await DisplayAlert(AppResources.Failed_to_update, result.Message, "OK");
                             return;
                         }
                     }
