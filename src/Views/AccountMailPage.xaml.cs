@@ -219,8 +219,7 @@ namespace dentatsukun.Views
         {
             try
             {
-                Dictionary<string, OptionItems> selectionData = getSelectOptionsData(account);
-                return selectionData;
+                return getSelectOptionsData(account);
             }
             catch (System.Exception e)
             {
@@ -250,8 +249,7 @@ namespace dentatsukun.Views
                     {
                         if (result.Type == "success")
                         {
-                            var selectOptions = result.select_options;
-                            return selectOptions;
+                            return result.select_options;
                         }
                         else
                         {

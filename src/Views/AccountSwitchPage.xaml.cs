@@ -267,8 +267,7 @@ namespace dentatsukun.Views
                         }
                         else
                         {
-                            Exception e = new Exception();
-                            new LogMessage().displayLoginError(e, "[ERR:AccountSwitch.refreshPassword().\"result.auth_token == null\"]");
+                            new LogMessage().displayLoginError(new Exception(), "[ERR:AccountSwitch.refreshPassword().\"result.auth_token == null\"]");
                         }
                     }
                 }

@@ -82,11 +82,10 @@ namespace dentatsukun.Views
                     {
                         ImageSource qrcodeImageSource = null;
 
-                        var byteArray = qrcodeByte;
                         // The lambda is a stream factory, so each call builds a fresh MemoryStream
                         // over the same bytes; the image can reload without reading a stream that
                         // is already consumed or disposed.
-                        qrcodeImageSource = ImageSource.FromStream(() => new MemoryStream(byteArray));
+                        qrcodeImageSource = ImageSource.FromStream(() => new MemoryStream(qrcodeByte));
 
                         // The image is square, sized to 80% of the device width; for example, a
                         // width of 400 gives 320 by 320, and AspectFit keeps the code undistorted.

@@ -432,8 +432,7 @@ namespace dentatsukun.Views
                         {
                             // A success result without a token is logged as an error. Nothing is
                             // saved in that case.
-                            Exception e2 = new Exception();
-                            new LogMessage().displayLoginError(e2, "[ERR:InitialSettingPage.refreshPassword().\"result.auth_token == null\"]");
+                            new LogMessage().displayLoginError(new Exception(), "[ERR:InitialSettingPage.refreshPassword().\"result.auth_token == null\"]");
                             return;
                         }
                     }

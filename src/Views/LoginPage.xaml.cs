@@ -96,8 +96,7 @@ namespace dentatsukun.Views
                 var presetInfo = apiClient.login1();
                 if (presetInfo.Type == "success")
                 {
-                    var account = presetInfo.user_info;
-                    return account;
+                    return presetInfo.user_info;
                 }
                 else
                 {
