@@ -115,8 +115,8 @@ namespace dentatsukun.Views
             {
                 if (image_data != null)
                 {
-                    string uuid = defaultimageStr + "_" + account.server_address.Replace("https://", "") + "_" + account.uid;
-                    string filePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), uuid);
+                    string fileName = defaultimageStr + "_" + account.server_address.Replace("https://", "") + "_" + account.uid;
+                    string filePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), fileName);
                     File.WriteAllBytes(filePath, image_data);
                     // Both the current account and its matching entry in accountList are updated,
                     // so the saved path survives whichever copy is persisted.
