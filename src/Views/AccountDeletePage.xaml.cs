@@ -38,7 +38,7 @@ namespace dentatsukun.Views
             this.OnFaqIconTapped = new Command(OnFaqIcon_Tapped);
             this.OnHeaderLogoTapped = new Command(OnHeaderLogo_Tapped);
         }
-        private Login2Result isLogout(string serverAddress, string uid, string auth_token)
+        private Login2Result sendLogout(string serverAddress, string uid, string auth_token)
         {
             try
             {
@@ -92,7 +92,7 @@ namespace dentatsukun.Views
                                 }
                                 else
                                 {
-                                    var result = this.isLogout(account.server_address, account.uid, config.serverDic2[account.server_address].auth_token);
+                                    var result = this.sendLogout(account.server_address, account.uid, config.serverDic2[account.server_address].auth_token);
                                     if (result == null)
                                     {
                                         return;
