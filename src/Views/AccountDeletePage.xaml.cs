@@ -31,14 +31,14 @@ namespace dentatsukun.Views
             // on a second line.
             this.CurrentAccount = config.currentAccount.org_belong + "　" + config.currentAccount.class_belong + "\r\n" + config.currentAccount.user_name;
             this.PageTitle = AppResources.Delete_account;
-            this.PageTitleColor = this.PageTitleColor = Color.FromHex("#172A88");
+            this.PageTitleColor = Color.FromHex(ThemeConfig.mainColor);
             this.OnBackIconTapped = new Command(OnBackIcon_Tapped);
             this.OnNewsIconTapped = new Command(OnNewsIcon_Tapped);
             this.OnSettingIconTapped = new Command(OnSettingIcon_Tapped);
             this.OnFaqIconTapped = new Command(OnFaqIcon_Tapped);
             this.OnHeaderLogoTapped = new Command(OnHeaderLogo_Tapped);
         }
-        private Login2Result isLogout(string serverAddress, string uid, string auth_token)
+        private Login2Result sendLogout(string serverAddress, string uid, string auth_token)
         {
             try
             {
@@ -92,7 +92,7 @@ namespace dentatsukun.Views
                                 }
                                 else
                                 {
-                                    var result = this.isLogout(account.server_address, account.uid, config.serverDic2[account.server_address].auth_token);
+                                    var result = this.sendLogout(account.server_address, account.uid, config.serverDic2[account.server_address].auth_token);
                                     if (result == null)
                                     {
                                         return;

@@ -41,7 +41,7 @@ namespace dentatsukun.Views
                 // break, then the user name.
                 CurrentAccount = config.currentAccount.org_belong + "　" + config.currentAccount.class_belong + "\r\n" + config.currentAccount.user_name;
                 PageTitle = AppResources.Account_setting;
-                PageTitleColor = PageTitleColor = Color.FromHex("#172A88");
+                PageTitleColor = Color.FromHex(ThemeConfig.mainColor);
                 this.account = account;
                 initApi();
                 getAccountInfo();
@@ -219,8 +219,7 @@ namespace dentatsukun.Views
         {
             try
             {
-                Dictionary<string, OptionItems> selectionData = getSelectOptionsData(account);
-                return selectionData;
+                return getSelectOptionsData(account);
             }
             catch (System.Exception e)
             {
@@ -250,8 +249,7 @@ namespace dentatsukun.Views
                     {
                         if (result.Type == "success")
                         {
-                            var selectOptions = result.select_options;
-                            return selectOptions;
+                            return result.select_options;
                         }
                         else
                         {
@@ -448,10 +446,10 @@ namespace dentatsukun.Views
                         nicknamestr = "";
                     }
                     // Empty or null text fields are sent as "".
-                    DeviceTokenRoot componentParts = registDeviceToken(nicknamestr, mailStr, check_state, relationStr);
-                    if (componentParts != null)
+                    DeviceTokenRoot result = registDeviceToken(nicknamestr, mailStr, check_state, relationStr);
+                    if (result != null)
                     {
-                        if (componentParts.Type == "success")
+                        if (result.Type == "success")
                         {
                             // Fields are cleared only after the alert is dismissed, then the page
                             // is popped.
@@ -464,7 +462,7 @@ namespace dentatsukun.Views
                         }
                         else
                         {
-                            await DisplayAlert(AppResources.Failed_to_update, componentParts.Message, "OK");
+                            await DisplayAlert(AppResources.Failed_to_update, result.Message, "OK");
                             return;
                         }
                     }

@@ -21,7 +21,7 @@ namespace dentatsukun.Views
         public LoginPage()
         {
             this.InitializeComponent();
-            this.logoImage.Source = ImageSource.FromResource("dentatsukun.img.logo.png");
+            this.logoImage.Source = ImageSource.FromResource(ThemeConfig.logoImageStr);
             this.lineLogoImage.Source = ImageSource.FromResource("dentatsukun.img.LINE_Brand_icon.png");
             this.lineNameImage.Source = ImageSource.FromResource("dentatsukun.img.line_twoline.png");
         }
@@ -61,7 +61,7 @@ namespace dentatsukun.Views
                     {
                         Text = config.configSaveDateStr,
                         HorizontalTextAlignment = TextAlignment.Center,
-                        TextColor = Color.FromHex("#172A88"),
+                        TextColor = Color.FromHex(ThemeConfig.mainColor),
                     };
 
                     valueLabel.LongPress += this.OnConfigSaveStackTapped;
@@ -96,8 +96,7 @@ namespace dentatsukun.Views
                 var presetInfo = apiClient.login1();
                 if (presetInfo.Type == "success")
                 {
-                    var account = presetInfo.user_info;
-                    return account;
+                    return presetInfo.user_info;
                 }
                 else
                 {
