@@ -55,7 +55,7 @@ namespace dentatsukun.Views
 
             // 各設定
             PageTitle = Resx.AppResources.About;
-            PageTitleColor = Xamarin.Forms.Color.FromHex("#172A88");
+            PageTitleColor = Xamarin.Forms.Color.FromHex(ThemeConfig.mainColor);
             this.OnBackIconTapped = new Command(this.OnBackIcon_Tapped);
             this.OnNewsIconTapped = new Command(this.OnNewsIcon_Tapped);
             this.OnSettingIconTapped = new Command(this.OnSettingIcon_Tapped);

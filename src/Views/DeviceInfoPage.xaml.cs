@@ -24,7 +24,7 @@ namespace dentatsukun.Views
             InitializeComponent();
             CurrentAccount = config.currentAccount.org_belong + "　" + config.currentAccount.class_belong + "\r\n" + config.currentAccount.user_name;
             PageTitle = Resx.AppResources.Device_info;
-            PageTitleColor = Color.FromHex("#172A88");
+            PageTitleColor = Color.FromHex(ThemeConfig.mainColor);
 
             accountData = account;
 

@@ -146,7 +146,7 @@ namespace dentatsukun.Views
                     Text = prevText,
                     HorizontalOptions = LayoutOptions.StartAndExpand,
                     FontSize = 18,
-                    TextColor = Color.FromHex("#172A88")
+                    TextColor = Color.FromHex(ThemeConfig.mainColor)
                 };
 
                 string nextText = AppResources.Next + " " + 10 + " " + AppResources.Item + " ＞";
@@ -155,7 +155,7 @@ namespace dentatsukun.Views
                     Text = nextText,
                     HorizontalOptions = LayoutOptions.EndAndExpand,
                     FontSize = 18,
-                    TextColor = Color.FromHex("#172A88")
+                    TextColor = Color.FromHex(ThemeConfig.mainColor)
                 };
 
                 StackLayout bottomMenu = new StackLayout { Orientation = StackOrientation.Horizontal };

@@ -41,7 +41,7 @@ namespace dentatsukun.Views
             //ページタイトルをセットする
             CurrentAccount = config.currentAccount.org_belong + "　" + config.currentAccount.class_belong + "\r\n" + config.currentAccount.user_name;
             PageTitle = Resx.AppResources.InquiryTitle;
-            PageTitleColor = Color.FromHex("#172A88");
+            PageTitleColor = Color.FromHex(ThemeConfig.mainColor);
 
             //コマンドを設定する
             OnBackIconTapped = new Command(OnBackIcon_Tapped);

@@ -33,7 +33,7 @@ namespace dentatsukun.Views
             //現在ログインしているユーザー名・所属情報の表示
             CurrentAccount = config.currentAccount.org_belong + "　" + config.currentAccount.class_belong + "\r\n" + config.currentAccount.user_name;
             PageTitle = AppResources.Privacy_policy;
-            PageTitleColor = Color.FromHex("#172A88");
+            PageTitleColor = Color.FromHex(ThemeConfig.mainColor);
 
             //各ボタンが押されたときの動作を割り当て /XAMLページ上ではよしなにボタン画像などをセットする
             OnBackIconTapped = new Command(OnBackIcon_Tapped);

@@ -71,7 +71,7 @@ namespace dentatsukun.Views
             PageTitle = AppResources.Setting;
 
             //タイトルの文字色
-            PageTitleColor = Color.FromHex("#172A88");
+            PageTitleColor = Color.FromHex(ThemeConfig.mainColor);
 
             // Called without await; any error is handled inside setListView itself.
             setListView();

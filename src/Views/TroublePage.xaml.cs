@@ -28,7 +28,7 @@ namespace dentatsukun.Views
             DisplayLoading();
             this.CurrentAccount = config.currentAccount.org_belong + "　" + config.currentAccount.class_belong + "\r\n" + config.currentAccount.user_name;
             this.PageTitle = Resx.AppResources.FAQ;
-            this.PageTitleColor = Color.FromHex("#172A88");
+            this.PageTitleColor = Color.FromHex(ThemeConfig.mainColor);
             OnBackIconTapped = new Command(OnBackIcon_Tapped);
             OnNewsIconTapped = new Command(OnNewsIcon_Tapped);
             OnSettingIconTapped = new Command(OnSettingIcon_Tapped);

@@ -29,7 +29,7 @@ namespace dentatsukun.Views
 
             this.CurrentAccount = config.currentAccount.org_belong + "　" + config.currentAccount.class_belong + "\r\n" + config.currentAccount.user_name;
             this.PageTitle = Resx.AppResources.Gradation;
-            this.PageTitleColor = Color.FromHex("#172A88");
+            this.PageTitleColor = Color.FromHex(ThemeConfig.mainColor);
 
             // The wheels take 20% of the device height each, set in code over the XAML binding,
             // e.g. 800 high gives 160 per wheel.

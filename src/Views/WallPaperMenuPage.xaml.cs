@@ -38,7 +38,7 @@ namespace dentatsukun.Views
             // full-width space, then the user name on a second line.
             this.CurrentAccount = this.config.currentAccount.org_belong + "　" + this.config.currentAccount.class_belong + "\r\n" + this.config.currentAccount.user_name;
             this.PageTitle = Resx.AppResources.Change_wallpaper + "：" + account.user_name;
-            this.PageTitleColor = Color.FromHex("#172A88");
+            this.PageTitleColor = Color.FromHex(ThemeConfig.mainColor);
             // Must run after InitializeComponent, which creates listView. It is not awaited; its
             // errors are handled inside it.
             this.setListView();
