@@ -65,8 +65,8 @@ namespace dentatsukun.Views
             }
             catch (Exception ex)
             {
-                LogMessage book = new LogMessage();
-                book.displayLoginError(ex, "[ERR:InquiryPage.OnAppearing()]");
+                LogMessage log = new LogMessage();
+                log.displayLoginError(ex, "[ERR:InquiryPage.OnAppearing()]");
             }
 
         }
@@ -79,8 +79,8 @@ namespace dentatsukun.Views
             }
             catch (Exception ex)
             {
-                LogMessage book = new LogMessage();
-                if (book.displayError(ex, config.currentAccount.server_address
+                LogMessage log = new LogMessage();
+                if (log.displayError(ex, config.currentAccount.server_address
                                         , config.currentAccount.uid, "[ERR:InquiryPage.initApi()]") == null)
                 {
                     // Shown only when the error helper returns null; its non-null result means it
@@ -125,8 +125,8 @@ namespace dentatsukun.Views
 
             catch (Exception ex)
             {
-                LogMessage book = new LogMessage();
-                if (book.displayError(ex, config.currentAccount.server_address
+                LogMessage log = new LogMessage();
+                if (log.displayError(ex, config.currentAccount.server_address
                                         , config.currentAccount.uid, "[ERR:InquiryPage.setInquiryForm()]") == null)
                 {
                     await DisplayAlert(Resx.AppResources.Internet_Offline, Resx.AppResources.Check_signal_status, "OK");
@@ -188,8 +188,8 @@ namespace dentatsukun.Views
             }
             catch (Exception ex)
             {
-                LogMessage book = new LogMessage();
-                if (book.displayError(ex, config.currentAccount.server_address
+                LogMessage log = new LogMessage();
+                if (log.displayError(ex, config.currentAccount.server_address
                                         , config.currentAccount.uid, "[ERR:InquiryPage.getSelectOptionsData()]") == null)
                 {
                     await DisplayAlert(Resx.AppResources.Internet_Offline, Resx.AppResources.Check_signal_status, "OK");
@@ -230,9 +230,9 @@ namespace dentatsukun.Views
             }
             catch (Exception ex)
             {
-                LogMessage book = new LogMessage();
+                LogMessage log = new LogMessage();
                 // Error display is skipped when no uid is set, so no alert appears in that case.
-                if (config.currentAccount.uid != null && book.displayError(ex, config.currentAccount.server_address
+                if (config.currentAccount.uid != null && log.displayError(ex, config.currentAccount.server_address
                                                        , config.currentAccount.uid, "[ERR:InquiryPage.OnSendTapped()]") == null)
                 {
                     await DisplayAlert(Resx.AppResources.Internet_Offline, Resx.AppResources.Check_signal_status, "OK");
@@ -253,8 +253,8 @@ namespace dentatsukun.Views
             }
             catch (Exception ex)
             {
-                LogMessage book = new LogMessage();
-                if (config.currentAccount.uid != null && book.displayError(ex, config.currentAccount.server_address
+                LogMessage log = new LogMessage();
+                if (config.currentAccount.uid != null && log.displayError(ex, config.currentAccount.server_address
                                                        , config.currentAccount.uid, "[ERR:InquiryPage.OnCancelTapped()]") == null)
                 {
                     await DisplayAlert(Resx.AppResources.Internet_Offline, Resx.AppResources.Check_signal_status, "OK");
