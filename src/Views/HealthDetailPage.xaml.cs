@@ -211,9 +211,9 @@ namespace dentatsukun.Views
             catch (Exception ex)
             {
                 LogMessage LogMessageClass = new LogMessage();
-                var retStr = LogMessageClass.displayError(ex, config.currentAccount.server_address,
+                var result = LogMessageClass.displayError(ex, config.currentAccount.server_address,
                                   config.currentAccount.uid, "[ERR:HealthDetailPage.getHealthDetailData()]");
-                if (retStr == null)
+                if (result == null)
                 {
                     await DisplayAlert(AppResources.Internet_Offline, AppResources.Check_signal_status, "OK");
                 }
@@ -265,9 +265,9 @@ namespace dentatsukun.Views
             catch (Exception ex)
             {
                 LogMessage LogMessageClass = new LogMessage();
-                var retStr = LogMessageClass.displayError(ex, config.currentAccount.server_address,
+                var result = LogMessageClass.displayError(ex, config.currentAccount.server_address,
                                          config.currentAccount.uid, "[ERR:AttendanecePage.getSelectOptionsData()]");
-                if (retStr == null)
+                if (result == null)
                 {
                     Application.Current.MainPage.DisplayAlert(AppResources.Internet_Offline, AppResources.Check_signal_status, "OK");
                 }
@@ -299,9 +299,9 @@ namespace dentatsukun.Views
             catch (Exception ex)
             {
                 LogMessage LogMessageClass = new LogMessage();
-                var retStr = LogMessageClass.displayError(ex, config.currentAccount.server_address,
+                var result = LogMessageClass.displayError(ex, config.currentAccount.server_address,
                                   config.currentAccount.uid, "[ERR:HealthDetailPage.getHealthDetailData()]");
-                if (retStr == null)
+                if (result == null)
                 {
                     DisplayAlert(AppResources.Internet_Offline, AppResources.Check_signal_status, "OK");
                 }
@@ -320,9 +320,9 @@ namespace dentatsukun.Views
             catch (Exception ex)
             {
                 LogMessage LogMessageClass = new LogMessage();
-                var retStr = LogMessageClass.displayError(ex, config.currentAccount.server_address,
+                var result = LogMessageClass.displayError(ex, config.currentAccount.server_address,
                                   config.currentAccount.uid, "[ERR:HealthDetailPage.initApi()]");
-                if (retStr == null)
+                if (result == null)
                 {
                     DisplayAlert(AppResources.Internet_Offline, AppResources.Check_signal_status, "OK");
                 }
@@ -419,10 +419,10 @@ namespace dentatsukun.Views
                 catch (Exception ex)
                 {
                     LogMessage LogMessageClass = new LogMessage();
-                    var retStr = LogMessageClass.displayError(ex, config.currentAccount.server_address,
+                    var result = LogMessageClass.displayError(ex, config.currentAccount.server_address,
                                       config.currentAccount.uid, "[ERR:HealthDetailPage.SaveButton_Clicked]");
                     tap = false;
-                    if (retStr == null)
+                    if (result == null)
                     {
                         await DisplayAlert(AppResources.Internet_Offline, AppResources.Check_signal_status, "OK");
                     }
@@ -448,9 +448,9 @@ namespace dentatsukun.Views
             catch (Exception ex)
             {
                 LogMessage LogMessageClass = new LogMessage();
-                var retStr = LogMessageClass.displayError(ex, config.currentAccount.server_address,
+                var result = LogMessageClass.displayError(ex, config.currentAccount.server_address,
                                       config.currentAccount.uid, "[ERR:HealthDetailPage.cancelButton_Clicked()]");
-                if (retStr == null)
+                if (result == null)
                 {
                     DisplayAlert(AppResources.Internet_Offline, AppResources.Check_signal_status, "OK");
                 }
@@ -541,9 +541,9 @@ namespace dentatsukun.Views
             catch (Exception ex)
             {
                 LogMessage LogMessageClass = new LogMessage();
-                var retStr = LogMessageClass.displayError(ex, config.currentAccount.server_address,
+                var result = LogMessageClass.displayError(ex, config.currentAccount.server_address,
                                       config.currentAccount.uid, "[ERR:HealthDetailPage.CheckBox_CheckedChanged]");
-                if (retStr == null)
+                if (result == null)
                 {
                     DisplayAlert(AppResources.Internet_Offline, AppResources.Check_signal_status, "OK");
                 }
