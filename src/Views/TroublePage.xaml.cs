@@ -52,10 +52,9 @@ namespace dentatsukun.Views
             catch (Exception ex)
             {
                 // The FAQ methods catch their own errors, so this mainly handles failures in the
-                // account lookup. An offline alert is shown only when displayError returns no
-                // modal.
-                var errorModal = new LogMessage().displayError(ex, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:TrpublePage.OnAppearing()]");
-                if (errorModal == null)
+                // account lookup. An offline alert is shown only when displayError returns null.
+                var result = new LogMessage().displayError(ex, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:TrpublePage.OnAppearing()]");
+                if (result == null)
                 {
                     await DisplayAlert(Resx.AppResources.Internet_Offline, Resx.AppResources.Check_signal_status, "OK");
                 }
@@ -85,9 +84,9 @@ namespace dentatsukun.Views
             }
             catch (Exception ex)
             {
-                var errorModal = new LogMessage().displayError(ex, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:TroublePage.initApi()]");
+                var result = new LogMessage().displayError(ex, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:TroublePage.initApi()]");
 
-                if (errorModal == null)
+                if (result == null)
                 {
                     // The alert is started without being awaited because this method is
                     // synchronous. Execution carries on while the alert is open.
@@ -115,8 +114,8 @@ namespace dentatsukun.Views
             }
             catch (Exception ex)
             {
-                var errorModal = new LogMessage().displayError(ex, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:TroublePage.getFaqHtml()]");
-                if (errorModal == null)
+                var result = new LogMessage().displayError(ex, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:TroublePage.getFaqHtml()]");
+                if (result == null)
                 {
                     _ = DisplayAlert(Resx.AppResources.Internet_Offline, Resx.AppResources.Check_signal_status, "OK");
                 }
@@ -140,9 +139,9 @@ namespace dentatsukun.Views
             }
             catch (Exception ex)
             {
-                var errorModal = new LogMessage().displayError(ex, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:TroublePage.getFaqHtml()]");
+                var result = new LogMessage().displayError(ex, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:TroublePage.getFaqHtml()]");
 
-                if (errorModal == null)
+                if (result == null)
                 {
                     _ = DisplayAlert(Resx.AppResources.Internet_Offline, Resx.AppResources.Check_signal_status, "OK");
                 }
@@ -195,8 +194,8 @@ namespace dentatsukun.Views
             }
             catch (Exception ex)
             {
-                var errorModal = new LogMessage().displayError(ex, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:TroublePage.setWebView()]");
-                if (errorModal == null)
+                var result = new LogMessage().displayError(ex, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:TroublePage.setWebView()]");
+                if (result == null)
                 {
                     _ = DisplayAlert(Resx.AppResources.Internet_Offline, Resx.AppResources.Check_signal_status, "OK");
                 }
@@ -235,8 +234,8 @@ namespace dentatsukun.Views
                 // with the account's server and uid.
                 if (config.currentAccount.uid != null)
                 {
-                    var errorModal = new LogMessage().displayError(ex, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:HomePage.DisplayLoading()]");
-                    if (errorModal == null)
+                    var result = new LogMessage().displayError(ex, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:HomePage.DisplayLoading()]");
+                    if (result == null)
                     {
                         _ = DisplayAlert(Resx.AppResources.Internet_Offline, Resx.AppResources.Check_signal_status, "OK");
                     }
@@ -366,8 +365,8 @@ namespace dentatsukun.Views
                 // page do not check it.
                 if (config.currentAccount != null)
                 {
-                    var errorModal = new LogMessage().displayError(ex, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:LoginPage.OnLineStackTapped()]");
-                    if (errorModal == null)
+                    var result = new LogMessage().displayError(ex, config.currentAccount.server_address, config.currentAccount.uid, "[ERR:LoginPage.OnLineStackTapped()]");
+                    if (result == null)
                     {
                         await DisplayAlert(Resx.AppResources.Internet_Offline, Resx.AppResources.Check_signal_status, "OK");
                         return;
