@@ -148,11 +148,11 @@ namespace dentatsukun.Views
                 System.IO.File.WriteAllBytes(filepath, image_data);
 
                 account.wallPaper.selected_image = filepath;
-                foreach (var list in config.accountList)
+                foreach (var acc in config.accountList)
                 {
-                    if (account.uid == list.uid && account.server_address == list.server_address)
+                    if (account.uid == acc.uid && account.server_address == acc.server_address)
                     {
-                        list.wallPaper.selected_image = filepath;
+                        acc.wallPaper.selected_image = filepath;
                     }
                 }
 
@@ -197,11 +197,11 @@ namespace dentatsukun.Views
                         stream.CopyTo(ms);
                         stream.Dispose();
                         saveSelectedImage(ms.ToArray());
-                        foreach (var list in config.accountList)
+                        foreach (var acc in config.accountList)
                         {
-                            if (list.uid == account.uid && list.server_address == account.server_address)
+                            if (acc.uid == account.uid && acc.server_address == account.server_address)
                             {
-                                list.wallPaper.selectedGradient = false;
+                                acc.wallPaper.selectedGradient = false;
                                 // setImage is called inside the loop, after the file is written,
                                 // so the page shows the new photo only when this account is found
                                 // in the list.
@@ -233,14 +233,14 @@ namespace dentatsukun.Views
             {
                 (sender as Button).IsEnabled = false;
 
-                foreach (var list in config.accountList)
+                foreach (var acc in config.accountList)
                 {
-                    if (list.uid == account.uid && list.server_address == account.server_address)
+                    if (acc.uid == account.uid && acc.server_address == account.server_address)
                     {
                         // Clearing selected_image and the gradient flag drops the state back to
                         // the default image. The selected file itself is left on disk.
-                        list.wallPaper.selected_image = null;
-                        list.wallPaper.selectedGradient = false;
+                        acc.wallPaper.selected_image = null;
+                        acc.wallPaper.selectedGradient = false;
                         setImage(defaultimageStr);
                     }
                 }
@@ -274,15 +274,15 @@ namespace dentatsukun.Views
             {
                 (sender as Button).IsEnabled = false;
                 //画像を削除
-                foreach (var list in config.accountList)
+                foreach (var acc in config.accountList)
                 {
-                    if (list.uid == account.uid && list.server_address == account.server_address)
+                    if (acc.uid == account.uid && acc.server_address == account.server_address)
                     {
                         // Deleting the image switches this account to the gradient. The alert
                         // waits inside the loop until the user dismisses it, and only then are
                         // currentAccount and storage updated.
-                        list.wallPaper.selectedGradient = true;
-                        list.wallPaper.selected_image = null;
+                        acc.wallPaper.selectedGradient = true;
+                        acc.wallPaper.selected_image = null;
                         image.Source = null;
                         RemoveButton.IsVisible = true;
                         noImageLabel.IsVisible = true;
@@ -367,13 +367,13 @@ namespace dentatsukun.Views
                 _xOffset = image.TranslationX;
                 _yOffset = image.TranslationY;
 
-                foreach (var list in config.accountList)
+                foreach (var acc in config.accountList)
                 {
                     // The account is matched on uid and server_address, as in the other handlers.
-                    if (list.uid == account.uid && list.server_address == account.server_address)
+                    if (acc.uid == account.uid && acc.server_address == account.server_address)
                     {
-                        list.wallPaper.scale = currentScale;
-                        if (config.currentAccount.uid == list.uid && config.currentAccount.server_address == list.server_address)
+                        acc.wallPaper.scale = currentScale;
+                        if (config.currentAccount.uid == acc.uid && config.currentAccount.server_address == acc.server_address)
                         {
                             config.currentAccount.wallPaper.scale = currentScale;
                         }
