@@ -280,15 +280,13 @@ namespace dentatsukun.Views
         {
             try
             {
-                HealthDetailData HealthDetailData = new HealthDetailData();
                 FunctionDataResult functionDataResult = api.getDetailCondition(hidStr);
 
                 // Only the "success" type returns data. Any other type shows the server message
                 // and returns null.
                 if (functionDataResult.Type == "success")
                 {
-                    HealthDetailData = functionDataResult.health_data;
-                    return HealthDetailData;
+                    return functionDataResult.health_data;
                 }
                 else
                 {
