@@ -204,15 +204,15 @@ namespace dentatsukun.Views
 
                 // The viewport tag makes the page use the device width at scale 1 instead of a
                 // desktop-width layout.
-                string ss = "<html><head><meta name='viewport' content='width = device-width,initial-scale = 1'>" + style + "</head><body>" + html + "</body></html>";
+                string privacyHtml = "<html><head><meta name='viewport' content='width = device-width,initial-scale = 1'>" + style + "</head><body>" + html + "</body></html>";
 
                 // The height is derived from the character count of the whole document, e.g. a
                 // 2,000-character page gives a HeightRequest of 1,950, so the outer ScrollView
                 // does the scrolling.
-                int heightRequest = ss.Length - 50;
+                int heightRequest = privacyHtml.Length - 50;
                 hybridWebView.HeightRequest = heightRequest;
 
-                hybridWebView.Source = new HtmlWebViewSource() { Html = ss };
+                hybridWebView.Source = new HtmlWebViewSource() { Html = privacyHtml };
             }
             catch (Exception e)
             {
