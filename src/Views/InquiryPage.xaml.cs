@@ -36,6 +36,8 @@ namespace dentatsukun.Views
         {
             InitializeComponent();
 
+            var userMessage = config.currentAccount;
+
             //ページタイトルをセットする
             CurrentAccount = config.currentAccount.org_belong + "　" + config.currentAccount.class_belong + "\r\n" + config.currentAccount.user_name;
             PageTitle = Resx.AppResources.InquiryTitle;
