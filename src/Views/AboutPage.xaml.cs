@@ -170,13 +170,13 @@ namespace dentatsukun.Views
                 logoImage.HeightRequest = 100;
 
                 //バージョン情報
-                appVer.Text = "ver.2.1.6(build " + VersionTracking.CurrentBuild + ")";
+                appVer.Text = ConstantsValues.AppVersion + "(build " + VersionTracking.CurrentBuild + ")";
 
                 if (DeviceInfo.Platform == DevicePlatform.Android)
                 {
                     // On Android the build slot shows VersionTracking.CurrentVersion instead of
                     // CurrentBuild.
-                    appVer.Text = "ver.2.1.6(build " + VersionTracking.CurrentVersion + ")";
+                    appVer.Text = ConstantsValues.AppVersion + "(build " + VersionTracking.CurrentVersion + ")";
 
                 }
 

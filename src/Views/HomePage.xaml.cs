@@ -956,7 +956,7 @@ namespace dentatsukun.Views
                 // The built-in version string has its "ver." prefix removed. It is then compared
                 // as a string with the server's supported version. If the server's value sorts
                 // later, the newer version is shown in red under the menu.
-                if (releaseInfo != null && releaseInfo.Type == "success" && "ver.2.1.6".Replace("ver.", "").CompareTo(releaseInfo.release_info.client_supported) < 0)
+                if (releaseInfo != null && releaseInfo.Type == "success" && ConstantsValues.AppVersion.Replace("ver.", "").CompareTo(releaseInfo.release_info.client_supported) < 0)
                 {
                     currentVersion.Text = "最新ver." + releaseInfo.release_info.client_supported;
                 }

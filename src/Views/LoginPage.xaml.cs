@@ -42,7 +42,7 @@ namespace dentatsukun.Views
             try
             {
                 // アプリバージョンの表示
-                this.versionLabel.Text = "ver.2.1.6";
+                this.versionLabel.Text = ConstantsValues.AppVersion;
 
                 if (config.currentAccount.uid != null)
                 {
@@ -71,7 +71,7 @@ namespace dentatsukun.Views
                 }
 
                 // アプリバージョンの表示
-                this.versionLabel.Text = "ver.2.1.6";
+                this.versionLabel.Text = ConstantsValues.AppVersion;
             }
             catch (Exception e)
             {
