@@ -2001,7 +2001,7 @@ namespace dentatsukun.Datas
         *　戻り値: RegistRoot
         *
         */
-        public RegistRoot sendAetttendanceData(string date, string attendance, string transfer, string pickup, string reason, string reason_other)
+        public RegistRoot sendAttendanceData(string date, string attendance, string transfer, string pickup, string reason, string reason_other)
         {
             String apiUrl = address + "/api-attendance/update";
             String apiResult = this.HttpPostWithAttenDanceData(apiUrl, date, attendance, transfer, pickup, reason, reason_other);

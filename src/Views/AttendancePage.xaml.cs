@@ -960,7 +960,7 @@ namespace dentatsukun.Views
                 {
                     if (api.existCsrfToken)
                     {
-                        Models.RegistRoot rp = api.sendAetttendanceData(date, attendanceStr, transferStr, pickupStr, reasonStr, reasonOtherStr);
+                        Models.RegistRoot rp = api.sendAttendanceData(date, attendanceStr, transferStr, pickupStr, reasonStr, reasonOtherStr);
                         if (rp.Type == "success")
                         {
                             if (isUpdateAttendance)
