@@ -104,7 +104,7 @@ namespace dentatsukun.Views
 				listView.SelectedItem = null;
 				var items = new ObservableCollection<FilesData>();
 				int start = page_num - 1;
-				start *= 10;
+				start *= ThemeConfig.pagenationNum;
 				int i = 0;
 
 				// A failed fetch (null) counts as an empty list, so no old rows stay behind.
@@ -112,7 +112,7 @@ namespace dentatsukun.Views
 
 				// Each row gets 150 units of height. Lists over ten items are capped at ten rows
 				// (1500), matching the page size.
-				if (Files.Count > 10)
+				if (Files.Count > ThemeConfig.pagenationNum)
 				{
 					listView.HeightRequest = 1500;
 				}
@@ -128,7 +128,7 @@ namespace dentatsukun.Views
 					// Files.Count, which setPagination uses as the total.
 					foreach (FilesData item in Files)
 					{
-						if (i >= start && i < (start+10))
+						if (i >= start && i < (start+ThemeConfig.pagenationNum))
 						{
 							items.Add(item);
 						}
@@ -233,7 +233,7 @@ namespace dentatsukun.Views
 			try
 			{
 				paginationStack.Children.Clear();
-				double totalPages = Math.Ceiling((double)total / (double)10);
+				double totalPages = Math.Ceiling((double)total / ThemeConfig.pagenationNum);
 				string currentPage = Resx.AppResources.Pages+"：" + currentPageInt.ToString() + "／" + totalPages.ToString();
 				Label labelcount = new Label
 				{
@@ -243,7 +243,7 @@ namespace dentatsukun.Views
 				};
 				paginationStack.Children.Add(labelcount);
 				//前のページ送り
-				string previousStr = "＜ "+Resx.AppResources.Prev + " " + 10.ToString() +" "+ Resx.AppResources.Items;
+				string previousStr = "＜ "+Resx.AppResources.Prev + " " + ThemeConfig.pagenationNum.ToString() +" "+ Resx.AppResources.Items;
 				Label previousLabel = new Label
 				{
 					Text = previousStr,
@@ -252,7 +252,7 @@ namespace dentatsukun.Views
 					HorizontalOptions = LayoutOptions.StartAndExpand
 				};
 				//次のページ送り
-				string nextStr = Resx.AppResources.Next + " " + 10.ToString() +" "+ Resx.AppResources.Items + " ＞";
+				string nextStr = Resx.AppResources.Next + " " + ThemeConfig.pagenationNum.ToString() +" "+ Resx.AppResources.Items + " ＞";
 				Label nextLabel = new Label
 				{
 					Text = nextStr,

@@ -83,7 +83,7 @@ namespace dentatsukun.Views
                 // Pages are numbered from 1, and each page holds ten records. For page 3 the
                 // offset is 20, so records 20 to 29 (counting from zero) are shown.
                 int offset = (page_num - 1);
-                offset *= 10;
+                offset *= ThemeConfig.pagenationNum;
                 int count = 0;
 
                 if (healthDatas.Count > 0)
@@ -92,7 +92,7 @@ namespace dentatsukun.Views
                     {
                         // The loop runs over every record rather than stopping early, because
                         // count must end as the full total for the page count.
-                        if (count >= offset && count < (offset + 10))
+                        if (count >= offset && count < (offset + ThemeConfig.pagenationNum))
                         {
                             newHealthDatas.Add(listData);
                         }
@@ -130,7 +130,7 @@ namespace dentatsukun.Views
 
                 // The page count is rounded up so a partial last page still counts. For example,
                 // 25 records give 3 pages and 20 records give 2.
-                double totalPage = Math.Ceiling(total / (double)10);
+                double totalPage = Math.Ceiling(total / (double)ThemeConfig.pagenationNum);
                 string totalPageText = AppResources.Pages + "：" + currentPageInt.ToString() + "／" + totalPage.ToString();
                 Label pageLabel = new Label
                 {
@@ -140,7 +140,7 @@ namespace dentatsukun.Views
                 };
                 paginationStack.Children.Add(pageLabel);
 
-                string prevText = "＜ " + AppResources.Prev + " " + 10 + " " + AppResources.Item;
+                string prevText = "＜ " + AppResources.Prev + " " + ThemeConfig.pagenationNum + " " + AppResources.Item;
                 Label prevLabel = new Label
                 {
                     Text = prevText,
@@ -149,7 +149,7 @@ namespace dentatsukun.Views
                     TextColor = Color.FromHex(ThemeConfig.mainColor)
                 };
 
-                string nextText = AppResources.Next + " " + 10 + " " + AppResources.Item + " ＞";
+                string nextText = AppResources.Next + " " + ThemeConfig.pagenationNum + " " + AppResources.Item + " ＞";
                 Label nextLabel = new Label
                 {
                     Text = nextText,

@@ -139,7 +139,7 @@ namespace dentatsukun.Views
 
                 // Page count rounds up, so 25 letters give 3 pages and 0 letters give 0 pages,
                 // which leaves the page label empty.
-                double pageNum = Math.Ceiling((double)total / 10);
+                double pageNum = Math.Ceiling((double)total / ThemeConfig.pagenationNum);
 
                 string total_str = "";
                 if (pageNum > 0)
@@ -150,9 +150,9 @@ namespace dentatsukun.Views
                 Label total_length = new Label { Text = total_str, HorizontalTextAlignment = TextAlignment.Center, FontSize = 15 };
                 paginationStack.Children.Add(total_length);
 
-                string prevStr = "＜ " + AppResources.Prev + " " + 10.ToString() + " " + AppResources.Items;
+                string prevStr = "＜ " + AppResources.Prev + " " + ThemeConfig.pagenationNum.ToString() + " " + AppResources.Items;
                 Label prevLabel = new Label { Text = prevStr, FontSize = 18, TextColor = Color.FromHex(ThemeConfig.mainColor), HorizontalOptions = LayoutOptions.StartAndExpand };
-                string nextStr = AppResources.Next + " " + 10.ToString() + " " + AppResources.Items + " ＞";
+                string nextStr = AppResources.Next + " " + ThemeConfig.pagenationNum.ToString() + " " + AppResources.Items + " ＞";
                 Label nextLabel = new Label { Text = nextStr, FontSize = 18, TextColor = Color.FromHex(ThemeConfig.mainColor), HorizontalOptions = LayoutOptions.EndAndExpand };
 
                 StackLayout btnLayout = new StackLayout { Orientation = StackOrientation.Horizontal };
@@ -269,7 +269,7 @@ namespace dentatsukun.Views
                 listView.SelectedItem = null;
                 recentsList = new ObservableCollection<RecentLetters>();
                 int start_posi = page_num - 1;
-                start_posi = start_posi * 10;
+                start_posi = start_posi * ThemeConfig.pagenationNum;
 
                 int i = 0;
 
@@ -279,7 +279,7 @@ namespace dentatsukun.Views
                 allLetters = all_letters;
                 // Each row is given 100 units of height, so ten rows make 1000. Longer lists still
                 // show at most ten rows, because only one page is bound.
-                if (all_letters.Count > 10)
+                if (all_letters.Count > ThemeConfig.pagenationNum)
                 {
                     listView.HeightRequest = 1000;
                 }
@@ -295,7 +295,7 @@ namespace dentatsukun.Views
                         // This keeps a window of ten letters starting at (page - 1) * 10. Page 3
                         // gives start_posi 20 and keeps items 20 through 29, or fewer on the last
                         // page.
-                        if (i >= start_posi && i < start_posi + 10)
+                        if (i >= start_posi && i < start_posi + ThemeConfig.pagenationNum)
                         {
                             recentsList.Add(item);
                         }

@@ -155,7 +155,7 @@ namespace dentatsukun.Views
                 paginationStack.Children.Clear();
                 // Round up so a partial last page still counts. For example, 23 notes give 3 pages
                 // and 0 notes give 0, in which case the page text stays empty.
-                var maxpage = Math.Ceiling(total / 10.0);
+                var maxpage = Math.Ceiling(total / (double)ThemeConfig.pagenationNum);
                 string pageShow = "";
                 if(maxpage > 0)
                 {
@@ -171,7 +171,7 @@ namespace dentatsukun.Views
 
                 var prevLabel = new Label
                 {
-                    Text = "＜ " + Resx.AppResources.Prev + " " + 10.ToString() + " " + Resx.AppResources.Item,
+                    Text = "＜ " + Resx.AppResources.Prev + " " + ThemeConfig.pagenationNum.ToString() + " " + Resx.AppResources.Item,
                     FontSize = 18,
                     TextColor = Color.FromHex(ThemeConfig.mainColor),
                     HorizontalOptions = LayoutOptions.StartAndExpand
@@ -179,7 +179,7 @@ namespace dentatsukun.Views
 
                 var nextLabel = new Label
                 {
-                    Text = Resx.AppResources.Next + " " + 10.ToString() + " " + Resx.AppResources.Item + " ＞",
+                    Text = Resx.AppResources.Next + " " + ThemeConfig.pagenationNum.ToString() + " " + Resx.AppResources.Item + " ＞",
                     FontSize = 18,
                     TextColor = Color.FromHex(ThemeConfig.mainColor),
                     HorizontalOptions = LayoutOptions.EndAndExpand
@@ -320,7 +320,7 @@ namespace dentatsukun.Views
                 // The page number is 1-based, so the first index is (page_num - 1) * 10. For
                 // example, page 3 starts at index 20 and shows indexes 20 to 29.
                 int first = page_num - 1;
-                first *= 10;
+                first *= ThemeConfig.pagenationNum;
 
                 int data_num = 0;
                 if (notesCollection.Count > 0)
@@ -330,7 +330,7 @@ namespace dentatsukun.Views
                     {
                         // Only the ten rows from first up to first + 10 are bound. A short last
                         // page holds fewer.
-                        if (data_num >= first && data_num < first + 10)
+                        if (data_num >= first && data_num < first + ThemeConfig.pagenationNum)
                         {
                             currentListCollection.Add(row);
                         }
