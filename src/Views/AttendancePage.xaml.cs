@@ -78,7 +78,7 @@ namespace dentatsukun.Views
                 // it is built.
                 setLangToCalendar();
 
-                // header関連初期設定　SCRUM369
+                // header関連初期設定
                 Models.Account currentAccount = config.currentAccount;
                 // The header shows the organization and class on the first line and the user name
                 // on the second.
